@@ -12,9 +12,6 @@ using kernel.Enums;
 using Models.Areas.BackOffice.EditorFor;
 using Business;
 using Business.Structure.AnimationPlan;
-using Business.Structure.ContextManagement;
-using Business.Helper;
-using Business.Helper.Structure.UserDashboards;
 
 using System.Configuration;
 using Elmah;

@@ -1,5 +1,3 @@
-using Business.BDSKey.WS;
-using Business.Helpers;
 using kernel;
 using kernel.ErrorHandling;
 using kernel.Extensions;

@@ -7,7 +7,7 @@ using Models.Areas.BackOffice;
 using Services;
 using Models.Areas.Shared;
 using System.Linq;
-using static kernel.Enums;
+using kernel.Enums;
 using System.Web.Mvc;
 
 namespace Business

@@ -1,4 +1,3 @@
-using Business.Common;
 using Entities;
 using kernel;
 using kernel.Enums;

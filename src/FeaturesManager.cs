@@ -1,6 +1,5 @@
 using System;
 using System.Web;
-using Business.Kernel.Features;
 
 
 namespace Business

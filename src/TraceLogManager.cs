@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
-using Business.TBS;
 using Entities;
 using kernel;
 using kernel.Enums;

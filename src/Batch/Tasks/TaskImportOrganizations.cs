@@ -1,4 +1,3 @@
-using Business.Items;
 using Entities;
 using kernel.Enums;
 using kernel.Extensions;

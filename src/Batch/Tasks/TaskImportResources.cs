@@ -1,4 +1,3 @@
-using Business.Items;
 using Entities;
 using Models.Areas.BackOffice.EditorFor;
 using Models.Areas.Shared;

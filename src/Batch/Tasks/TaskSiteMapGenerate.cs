@@ -3,7 +3,6 @@ using mltctrl;
 using kernel;
 using Business;
 using Entities;
-using Business.Models;
 using Socle;
 using System.Security.Cryptography;
 using kernel.Enums;

@@ -8,7 +8,6 @@ using Business;
 using System.Net;
 using System.Diagnostics;
 using Entities;
-using Business.Models;
 using Socle;
 using System.Security.Cryptography;
 using System.Data;

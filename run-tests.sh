@@ -1,0 +1,7 @@
+#!/bin/bash
+# Builds everything and runs the tests on a fresh database.
+set -euo pipefail
+cd "$(dirname "$0")"
+export MONO_IOMAP=all
+bash db/setup.sh
+dotnet test Business.slnx
