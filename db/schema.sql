@@ -1,6 +1,7 @@
 -- The database of the business layer, in its plainest working form (PostgreSQL).
 -- Names follow the given SQL; SQL Server bit columns that the given SQL sets or compares with 0/1 are integers.
 -- Loaded by .ci/run: psql -v ON_ERROR_STOP=1 -d business -f db/schema.sql
+set client_min_messages = warning;
 create schema if not exists dbo;
 
 create table if not exists Project (
@@ -57,7 +58,7 @@ create table if not exists Idea (
     code varchar(255),
     ext_id varchar(255),
     ext_link varchar(1000),
-    status int not null default 0,
+    status varchar(50),
     published int not null default 0,
     illustration varchar(500),
     language varchar(10),
@@ -83,7 +84,7 @@ create table if not exists IdeaAsgn (
     idea_id int not null references Idea(idea_id),
     pm_id int not null references ProjectMember(pm_id),
     event_id int,
-    status int not null default 0,
+    status varchar(50),
     status_date timestamp,
     score float,
     score_date timestamp,
@@ -202,3 +203,8 @@ create or replace function dbo.DatetimeToDate(d timestamp, format text) returns 
 $$ select date_trunc('day', d) $$;
 
 -- The parts of the schema that belong to each area.
+\ir schema/servicesB.sql
+\ir schema/servicesA.sql
+\ir schema/servicesC.sql
+\ir schema/socle.sql
+\ir schema/kernelclasses.sql

@@ -1,12 +1,10 @@
 using Entities;
-using Exceptions;
 using System;
 using kernel.Enums;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using Services;
-using Models.Areas.BackOffice.ModelView;
 using Models.Areas.BackOffice.EditorFor;
 
 namespace Business

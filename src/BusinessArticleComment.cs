@@ -5,9 +5,7 @@ using Services;
 using mltctrl;
 using System.Web.Mvc;
 using Models.Areas.Presentation;
-using Models.Areas.Shared.Toolbox;
 using kernel;
-using Entities.Search;
 
 namespace Business
 {
@@ -24,7 +22,7 @@ namespace Business
 
             if (commentId > 0)
             {
-                new TraceLogManager("commented", "article", articleId, comment: new { Content = mltctrl.Utils.htm2txt(comment) });
+                new TraceLogManager("commented", "article", articleId, additionnalInfo: new { Content = mltctrl.Utils.htm2txt(comment) });
                 return ServicesMComment.GetSimple(commentId);
             }
 
@@ -39,7 +37,7 @@ namespace Business
             {
                 var messageEntity = BusinessArticle.Get(comment.MessageId);
                 new TraceLogManager("deleted", "comment", commentId,
-                    comment: new { MessageId = comment.MessageId, Title = messageEntity.Title, AuthorId = comment.AuthorId, Content = comment.Content });
+                    additionnalInfo: new { MessageId = comment.MessageId, Title = messageEntity.Title, AuthorId = comment.AuthorId, Content = comment.Content });
             }
             return result == 1;
         }
@@ -52,7 +50,7 @@ namespace Business
             {
                 var messageEntity = BusinessArticle.Get(comments.MessageId);
                 new TraceLogManager((comments.Pinned ? "pinned" : "unpinned"), "comment", commentId,
-                    comment: new { MessageId = comments.MessageId, Title = messageEntity.Title, AuthorId = comments.AuthorId, Content = comments.Content });
+                    additionnalInfo: new { MessageId = comments.MessageId, Title = messageEntity.Title, AuthorId = comments.AuthorId, Content = comments.Content });
 
                 return !comments.Pinned;
             }

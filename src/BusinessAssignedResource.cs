@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Data;
 using System.Resources;
 
-using Socle.Contract.ProjectBlock;
 using Socle.DistributedService;
 
 using Entities;
@@ -15,7 +14,6 @@ using Services;
 using kernel;
 using kernel.Enums;
 
-using MideTec.Cache;
 
 
 namespace Business
@@ -287,7 +285,7 @@ namespace Business
             return result;
         }
 
-        public static void Update(int id, string status, int? score, int? elapsedTime, bool IsStateless = false)
+        public static void Update(int id, string status, int? score, int? elapsedTime = null, bool IsStateless = false)
         {
             // Only runs without a web request, in the learner front end, or when the caller passes
             // IsStateless; otherwise the call does nothing and nothing is saved.
@@ -761,7 +759,7 @@ namespace Business
                     return result.Select(x => x.ResourceId.Value);
                 }
 
-                var invisibleResources = BusinessCommon.ExecuteDataSet(string.Format("select idea_id from InvisibleResources({0})", projectId))?.Tables[0].AsEnumerable().Select(x => x.Field<int>("idea_id"));
+                IEnumerable<int> invisibleResources = BusinessCommon.ExecuteDataSet(string.Format("select idea_id from InvisibleResources({0})", projectId))?.Tables[0].AsEnumerable().Select(x => x.Field<int>("idea_id"));
                 
                 if (invisibleResources == null)
                 {
@@ -777,7 +775,7 @@ namespace Business
                     return result.Select(x => x.ResourceId.Value);
                 }
 
-                var invisibleResources = BusinessCommon.ExecuteDataSet(string.Format("select idea_id from InvisibleResourcesExceptWaitingRoom({0})", projectId))?.Tables[0].AsEnumerable().Select(x => x.Field<int>("idea_id"));
+                IEnumerable<int> invisibleResources = BusinessCommon.ExecuteDataSet(string.Format("select idea_id from InvisibleResourcesExceptWaitingRoom({0})", projectId))?.Tables[0].AsEnumerable().Select(x => x.Field<int>("idea_id"));
 
                 if (invisibleResources == null)
                 {

@@ -10,8 +10,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Services;
 using Socle.Contract;
-using Socle.Contract.ContractSearch;
-using Socle.Contract.Entity;
 using Socle.Contract.ResourceTrainingBlock;
 using Socle.DistributedService;
 using mltctrl;

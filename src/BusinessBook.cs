@@ -24,7 +24,7 @@ namespace Business
             // the books they are a referent of, added below. Every other member gets 0 and sees
             // all books.
             var filterByAuthor = checkAuthor ? CheckBookAuthor() : 0;
-            var ideasSearched = BusinessSearch.Search(BusinessCommon.CurrentMember.MemberId, BusinessCommon.CurrentProjectId, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, filterByAuthor, "", false, false, true, "SYS_IsBook", "true", sortby: "mostrecent");
+            var ideasSearched = BusinessSearch.Search(BusinessCommon.CurrentMember.MemberId, BusinessCommon.CurrentProjectId, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, filterByAuthor, "", false, false, true, "SYS_IsBook", "true", language: null, sSort: "mostrecent");
             var ideas = new List<EntityIdea>();
             foreach (var searched in ideasSearched)
             {

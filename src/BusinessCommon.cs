@@ -196,7 +196,12 @@ namespace Business
 			return false;
 		}
 
-		public static object GetValueFromRequest(HttpRequestBase request, string key, Type type)
+		/// <summary>
+		/// The platform staff's right: the current member is a super admin.
+		/// </summary>
+		public static bool HasETIPIRight() => BusinessMember.IsSuperAdmin(CurrentPMember.PMemberId);
+
+		public static dynamic GetValueFromRequest(HttpRequestBase request, string key, Type type)
 		{
 			var requestKeyValues = request.Unvalidated.Form.GetValues(key);
 			if (requestKeyValues != null && requestKeyValues.Any())

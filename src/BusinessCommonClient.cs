@@ -51,7 +51,7 @@ namespace Business
         public T InvokeClientPostProcess<T>(
             System.Reflection.MethodBase methodBase,
             T _object,
-            List<object> clientObject)
+            List<object> clientObject = null)
         {
             try
             {

@@ -4,7 +4,6 @@ using Entities;
 using kernel;
 using System.Collections.Generic;
 using System;
-using SeedworkInfrastructure.Lucca.Business;
 using System.Net.Http;
 using System.Web;
 using kernel.Enums;

@@ -525,5 +525,17 @@ namespace Business
             Oracle=2
         }
 
+        public enum TraceAction
+        {
+            created,
+            updated
+        }
+
+        public enum TraceModel
+        {
+            modality,
+            theme
+        }
+
     }
 }

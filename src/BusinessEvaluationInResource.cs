@@ -1,4 +1,4 @@
-using BusinessEnums;
+using static Business.BusinessEnums;
 using Entities;
 using Services;
 using Socle.Contract.ResourceTrainingBlock;

@@ -1,4 +1,3 @@
-using BusinessEnums;
 using Entities;
 using mltctrl;
 using Services;

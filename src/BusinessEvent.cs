@@ -16,7 +16,6 @@ using kernel.Enums;
 using mltctrl;
 using Models.Areas.BackOffice.EditorFor;
 using Models.Areas.BackOffice;
-using Seedwork.CrossCutting.Extensions;
 using Models.Areas.Shared;
 using Services;
 
@@ -1379,7 +1378,7 @@ namespace Business
                         BusinessAssignedResource.Save(assignerId, session.Resource.IdeaId, eventId, status, null, null, projectMemberId, IsStateless);
 
                         if(isTemplateSpoc)
-                            BusinessSpoc.AddProjectMemberToSession(projectMemberId, eventId,statelessFlag:IsStateless);
+                            BusinessSpoc.AddProjectMemberToSession(projectMemberId, eventId,isStateless:IsStateless);
 
                         new TraceLogManager("registered", isTemplateSpoc? "promotion" : "event",  eventId, new { memberId = projectMemberId, memberLastname = pm.LastName, memberFirstname = pm.FirstName, memberEmail = pm.Email, memberExternalId = pm.Member.ExternalId, resourceId = session.Resource.IdeaId, resourceTitle = session.Resource.Title });
 
@@ -2809,7 +2808,7 @@ namespace Business
         /// <returns>Instructor list</returns>
         public static IEnumerable<EntityPMember> GetAvailableInstructors(int resourceId)
         {
-            var result = BusinessProjectMember.GetProjectMembersByRole(BusinessCommon.CurrentProjectId, ProjectMemberRole.INSTRUCTOR);
+            IEnumerable<EntityPMember> result = BusinessProjectMember.GetProjectMembersByRole(BusinessCommon.CurrentProjectId, ProjectMemberRole.INSTRUCTOR);
 
             if (resourceId > 0 && FeaturesManager.Events.IsLimitedToProjectMemberVisibility)
             {

@@ -1,5 +1,4 @@
 using Entities;
-using Exceptions;
 using log4net;
 using Models.Areas.BackOffice.EditorFor;
 using Services;

@@ -1,18 +1,14 @@
 using System;
 using System.Collections.Generic;
 using Entities;
-using Wellalin.Seedwork.CrossCutting;
 using Services;
 using kernel;
 using kernel.Enums;
 using System.Data;
 using System.Linq;
-using Wellalin.Backoffice.Business;
 using System.Web;
 using Models.Areas.Shared;
 using Models.Areas.BackOffice.EditorFor;
-using Models.Common.Section;
-using Models.Common.Field;
 using System.Web.Mvc;
 
 namespace Business

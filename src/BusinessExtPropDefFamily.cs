@@ -70,7 +70,7 @@ namespace Business
         /// A new family is created first and then goes through the same reload, update and
         /// translation path as an existing one, so both cases end in the same state.
         /// </summary>
-        public static EntityExtPropDefFamily Save(EditorForDynamicalExternalPropertyFamily editor, HttpRequestBase request, int? projectId = null)
+        public static EntityExtPropDefFamily Save(EditorForDynamicalExternalPropertyFamily editor, HttpRequestBase request = null, int? projectId = null)
         {
             if (!projectId.HasValue)
                 projectId = BusinessCommon.CurrentProjectId;

@@ -381,7 +381,7 @@ namespace Business
         /// <param name="projectId"></param>
         /// <param name="system"></param>
         /// <returns></returns>
-        public static List<EntityList> GetAllDynamical(int projectId, bool system)
+        public static List<EntityList> GetAllDynamical(int projectId, bool system = false)
         {
             // Keeps only the dynamic groups, those with IsDynamic true.
             return ServicesProject.GetLists(system, projectId).Where(x => x.IsDynamic).ToList();

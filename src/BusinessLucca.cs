@@ -68,7 +68,7 @@ namespace Business
                 if ((collaborator.DtContractEnd.HasValue && collaborator.DtContractEnd < DateTime.Now) || collaborator.DtContractStart > DateTime.Now)
                 {
                     // Disable project member for leavers or if he has not started his contact yet
-                    BusinessProjectMember.DisableOrEnable(disable: true, projectMember.PMemberId);
+                    BusinessProjectMember.DisableOrEnable(revoke: true, projectMember.PMemberId);
                 }
 
                 //project mail default active for new guests

@@ -1,10 +1,8 @@
 using Entities;
 using kernel;
-using kernel.Common;
 using kernel.Enums;
 using log4net;
 using Models.Areas.BackOffice.EditorFor;
-using Models.Areas.Communities.DTO;
 using Models.Areas.Shared;
 using Services;
 using System;

@@ -9,8 +9,6 @@ using Models.Areas.Envision.ViewModels;
 using Models.Areas.Presentation;
 using Models.Areas.Studio.EditorFor;
 using mltctrl;
-using kernel.Libs;
-using Models.Areas.Studio.DataFor;
 using Services;
 
 namespace Business

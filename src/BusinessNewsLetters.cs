@@ -7,7 +7,6 @@ using Models.Areas.BackOffice.EditorFor;
 using kernel;
 using System.Web;
 using kernel.Enums;
-using SeedworkInfrastructure.Lucca.Business;
 using System.Net.Http;
 using Newtonsoft.Json;
 

@@ -4,12 +4,9 @@ namespace Business
     using System.Linq;
     using kernel;
     using Entities;
-    using kernel.Helpers;
-    using kernel.Implémentations;
     using kernel.Enums;
     using System.Web;
     using Newtonsoft.Json;
-    using kernel.Résultats;
     using System;
     using HtmlAgilityPack;
     using System.IO;
@@ -19,7 +16,6 @@ namespace Business
     using Models.Areas.BackOffice.EditorFor;
     using Socle.DistributedService;
     using Socle.Contract.OrganisationBlock;
-    using Socle.Contract.ShareBlock;
     using Socle.Contract;
     using Services;
     using static Services.Tags.Bases.Obset.ExtProps.OrganizationAutomaticTagsData;
@@ -220,7 +216,7 @@ namespace Business
             {
                 ServicesPMember.AddOrganisation(organizationId, 0, pmember.PMemberId);
                 BusinessProjectMemberOrganisation.UpdateProjectManagerMemberInOrganisation(pmember.MemberId, organizationId);
-                BusinessProjectMember.SaveToDestinationOrganization(projectMemberId, organizationId, updateIfRequired: isStateless);
+                BusinessProjectMember.SaveToDestinationOrganization(projectMemberId, organizationId, null, isStateless);
 
                 new TraceLogManager("added", "organization", organizationId, new { ProjectMemberId = pmember.PMemberId, LastName = pmember.Member.LastName, FirstName = pmember.Member.FirstName, Email = pmember.Member.Email, ExternalId = pmember.Member.ExternalId }); 
                 
@@ -245,7 +241,7 @@ namespace Business
                 using (var os = new Socle.DistributedService.OrganisationService())
                 {
                     os.RemoveMember(id, pmember.MemberId);
-                    BusinessProjectMember.SaveToDestinationOrganization(projectMemberId, removeFromOrganizationId: id, updateIfRequired: isStateless);
+                    BusinessProjectMember.SaveToDestinationOrganization(projectMemberId, null, id, isStateless);
                 }
 
                 new TraceLogManager("dropped", "organization", id, new { ProjectMemberId = pmember.PMemberId, LastName = pmember.Member.LastName, FirstName = pmember.Member.FirstName, Email = pmember.Member.Email, ExternalId = pmember.Member.ExternalId });

@@ -41,7 +41,7 @@ namespace Business
 
         private static List<EntityIdeaAsgn> GetFinishedTrainingOfProjectMember(int projectMemberId, ResourceTrainingService service)
         {
-            return new List<EntityIdeaAsgn>(BusinessAssignedResource.GetAssignedResourceTraining(service, projectMemberId).Where(x=>x.Status != "REFUSED").ToList().Where(x => !string.IsNullOrWhiteSpace(x.Status)).Select(dto => ServicesPMember.GetIdeaAsgn(projectMemberId, dto.Id.Value)));
+            return new List<EntityIdeaAsgn>(BusinessAssignedResource.GetAssignedResourceTraining(service, projectMemberId, null).Where(x=>x.Status != "REFUSED").ToList().Where(x => !string.IsNullOrWhiteSpace(x.Status)).Select(dto => ServicesPMember.GetIdeaAsgn(projectMemberId, dto.Id.Value)));
         }
     }
 }

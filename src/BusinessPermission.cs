@@ -1,6 +1,5 @@
 using kernel;
-using kernel.ErrorHandling;
-using kernel.Extensions;
+using kernel.Enums;
 using mltctrl;
 using Models.Areas.BackOffice;
 using Newtonsoft.Json;

@@ -5,7 +5,6 @@ using Entities;
 using kernel;
 using Models.Areas.BackOffice;
 using Models.Areas.BackOffice.EditorFor;
-using mltctrl.Helpers;
 using Services;
 using Socle.Contract.AppConfigurationBlock;
 using kernel.Enums;

@@ -10,7 +10,7 @@ namespace Business
     {
         #region statics
 
-        public static string GetStaticTranslation(string key, bool javascriptEncode = false)
+        public static string GetStaticTranslation(string key, bool javascriptEncode = false, bool useLocalCache = true)
         {
             return Common.GetLocString(key, javascriptEncode);
         }

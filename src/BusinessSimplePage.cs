@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using Entities;
 using Services;
-using kernel.Security;
-using Socle.Contract.ContractSearch;
-using Socle.Contract.Entity;
 using Socle.DistributedService;
 using Models.Areas.BackOffice.EditorFor;
 using System.Web;
@@ -87,7 +84,7 @@ namespace Business
                     BusinessExtPropDef.Save("dynamicalExtProp.", (int) editor.SimplePage.Id, kernel.Enums.ExtPropDefKind.SimplePage, request, projectId);
                 }
 
-                new TraceLogManager(isNewPage ? "created" : "updated", "simplepage", editor.SimplePage.Id, comment: new { Title = editor.SimplePage.Title });
+                new TraceLogManager(isNewPage ? "created" : "updated", "simplepage", editor.SimplePage.Id, additionnalInfo: new { Title = editor.SimplePage.Title });
             }
 
             return editor.SimplePage;

@@ -329,7 +329,7 @@ namespace Business
                 var allTags = Common.ExecuteDataSet(string.Format("EXEC dbo.GetTopThemes  @ProjectId ={0}, @ProjectMemberId ={1}, @OnlyViewedByPmId= 0", BusinessCommon.CurrentProjectId, BusinessCommon.CurrentPMember.PMemberId));
                 if (mltctrl.Utils.IsDataSetValid(allTags))
                 {
-                    var newTags = allTags.Tables[0].AsEnumerable().Select(x => x.Field<int>("tag_id"));
+                    IEnumerable<int> newTags = allTags.Tables[0].AsEnumerable().Select(x => x.Field<int>("tag_id"));
                     newTags = newTags.Except(topTags).ToList();
                     topTags.AddRange(newTags.Take(rowCount - topTags.Count));
                 }

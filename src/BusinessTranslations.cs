@@ -10,7 +10,7 @@ namespace Business
         /// For each configured language, only the first posted title and content values are passed
         /// on. The unvalidated form is read so that HTML content gets through.
         /// </summary>
-        public static void Save(HttpRequestBase request, Func<string, string, object> updateTitle, Func<string, string, object> updateContent)
+        public static void Save(HttpRequestBase request, Func<string, string, object> updateTitle, Func<string, string, object> updateContent = null)
         {
             if (request != null)
                 foreach (var lng in BusinessCommon.GetTranslationsLanguagesFromConfig(true))

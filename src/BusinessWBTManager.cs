@@ -32,7 +32,7 @@ namespace Business
             }
             else if (resource.IsSessionLibre)
             {
-                return BusinessSpoc.GetLaunchButtonUrl(resource.IdeaId, eventId: 0, true);
+                return BusinessSpoc.GetLaunchButtonUrl(resource.IdeaId, sessionId: 0, true);
             }
 
             return string.Empty;

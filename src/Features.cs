@@ -2,7 +2,6 @@ using Business;
 using Entities;
 using mltctrl;
 using Newtonsoft.Json;
-using Socle.Contract.EmailTemplateBlock;
 using Socle.Contract.FeatureBlock;
 using System;
 using System.Collections.Generic;

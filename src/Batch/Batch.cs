@@ -68,7 +68,7 @@ namespace Business.Batch
                         {
                             // Debug mode is read from the process arguments, not from the command
                             // list passed in.
-                            BatchLog log = new BatchLog(name + " - " + task?.name, name + "_" + task?.name, Environment.GetCommandLineArgs().ToList().Contains("/debug"));
+                            BatchLog log = new BatchLog(name + " - " + task?.name, name + "_" + task?.name, System.Environment.GetCommandLineArgs().ToList().Contains("/debug"));
                             log.Append(string.Format("Start {0} at {1}", task?.name?.ToString(), DateTime.Now.ToString()), LogLevel.Info);
 
                             Stopwatch stopWatch = new Stopwatch();

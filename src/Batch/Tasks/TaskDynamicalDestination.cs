@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Entities.Interfaces;
 using Entities;
 using Models;
 using kernel;

@@ -1,6 +1,5 @@
 using Entities;
 using kernel.Enums;
-using kernel.Extensions;
 using Models.Areas.BackOffice.EditorFor;
 using Models.Areas.Shared;
 using mltctrl;

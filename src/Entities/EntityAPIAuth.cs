@@ -1,0 +1,7 @@
+namespace Entities
+{
+    public class EntityAPIAuth
+    {
+        public string AppName { get; set; }
+    }
+}

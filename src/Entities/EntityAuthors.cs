@@ -1,0 +1,7 @@
+namespace Entities
+{
+    public class EntityAuthors
+    {
+        public int ProjectMemberId { get; set; }
+    }
+}

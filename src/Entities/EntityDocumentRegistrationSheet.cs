@@ -1,0 +1,7 @@
+namespace Entities
+{
+    public class EntityDocumentRegistrationSheet : EntityDocumentPdf
+    {
+
+    }
+}

@@ -1,0 +1,8 @@
+namespace Entities
+{
+    public class EntityThematicResource
+    {
+        public int ThematicId { get; set; }
+        public int ResourceId { get; set; }
+    }
+}

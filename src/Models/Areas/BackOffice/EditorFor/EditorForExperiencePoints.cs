@@ -1,0 +1,17 @@
+using Entities;
+using Models.Areas.Shared;
+
+namespace Models.Areas.BackOffice.EditorFor
+{
+    public class EditorForExperiencePoints
+    {
+        public EntityExperiencePoint ExperiencePoints { get; set; }
+        public VMTextBox Label { get; set; }
+        public VMTextBox ExternalId { get; set; }
+        public VMTextBox Points { get; set; }
+        public VMTextArea Description { get; set; }
+        public VMDropDownList AssociateAction { get; set; }
+        public VMDropDownList AssociateObject { get; set; }
+        public VMDropDownList TagId { get; set; }
+    }
+}

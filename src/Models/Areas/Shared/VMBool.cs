@@ -1,0 +1,7 @@
+namespace Models.Areas.Shared
+{
+    public class VMBool
+    {
+        public bool Value { get; set; }
+    }
+}

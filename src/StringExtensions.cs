@@ -1,0 +1,15 @@
+namespace Business
+{
+    public static class StringExtensions
+    {
+        /// <summary>
+        /// The text with its first character in upper case.
+        /// </summary>
+        public static string FirstCharToUpper(this string text)
+        {
+            if (string.IsNullOrEmpty(text))
+                return text;
+            return char.ToUpper(text[0]) + text.Substring(1);
+        }
+    }
+}
