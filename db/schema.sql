@@ -208,3 +208,15 @@ $$ select date_trunc('day', d) $$;
 \ir schema/servicesC.sql
 \ir schema/socle.sql
 \ir schema/kernelclasses.sql
+
+\ir schema/platform.sql
+\ir schema/resources.sql
+\ir schema/sessions.sql
+\ir schema/community.sql
+\ir schema/evaluations.sql
+\ir schema/thirdparty.sql
+\ir schema/batch.sql
+
+-- The platform's own API consumer (CfgVar.ConsumerId, CfgVar.API_APPNAME): members register through it.
+insert into Consumer (consumer_id, consumer_key, app_name) select 1, md5(random()::text), 'business' where not exists (select 1 from Consumer);
+select setval(pg_get_serial_sequence('consumer', 'consumer_id'), greatest(1, (select max(consumer_id) from Consumer)));

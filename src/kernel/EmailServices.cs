@@ -1,6 +1,4 @@
-using System.Configuration;
 using System.Net;
-using System.Net.Configuration;
 using System.Net.Mail;
 using System.Text;
 using System.Threading.Tasks;
@@ -51,7 +49,7 @@ namespace kernel
                 }
                 using (var client = new SmtpClient())
                 {
-                    var smtp = Settings();
+                    var smtp = CfgVar.Smtp;
                     if (smtp != null && string.IsNullOrEmpty(client.Host) && smtp.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
                     {
                         client.DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory;
@@ -69,20 +67,6 @@ namespace kernel
                     }
                     await Task.Run(() => client.Send(message));
                 }
-            }
-        }
-
-        /// <summary>The smtp settings of the program's own .config, read directly: inside a web context Mono hands SmtpClient the web configuration instead.</summary>
-        static SmtpSection Settings()
-        {
-            try
-            {
-                var configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-                return (configuration.GetSectionGroup("system.net/mailSettings") as MailSettingsSectionGroup)?.Smtp;
-            }
-            catch (ConfigurationException)
-            {
-                return null;
             }
         }
 
