@@ -219,4 +219,4 @@ $$ select date_trunc('day', d) $$;
 
 -- The platform's own API consumer (CfgVar.ConsumerId, CfgVar.API_APPNAME): members register through it.
 insert into Consumer (consumer_id, consumer_key, app_name) select 1, md5(random()::text), 'business' where not exists (select 1 from Consumer);
-select setval(pg_get_serial_sequence('consumer', 'consumer_id'), greatest(1, (select max(consumer_id) from Consumer)));
+do $$ begin perform setval(pg_get_serial_sequence('consumer', 'consumer_id'), greatest(1, (select max(consumer_id) from Consumer))); end $$;
