@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Web;
-using System.Web.Hosting;
-using System.Web.SessionState;
 using Business.Batch;
 using Business.Batch.Tasks;
 using Business.Batch.Tasks.ThirdParty.Lucca;
@@ -20,13 +16,9 @@ namespace BatchProgram
         public static int Main(string[] args)
         {
             List<string> command = args.ToList();
-            // The business layer keeps its state in the ASP.NET session: the batch runs inside a request context as the site does.
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
-            HttpContext.Current = new HttpContext(new SimpleWorkerRequest("", "", new StringWriter()));
-            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("batch",
-                new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies,
-                SessionStateMode.InProc, false));
+            // The batch runs outside any web request (HttpContext.Current stays null), as the business layer expects of it:
+            // no signed-in member, mails sent at once, settings read from Batch.exe.config through ConfigurationManager
+            // (Mono switches ConfigurationManager to the web configuration once an ASP.NET host path is set).
 
             string Value(string name) => Batch.GetCommandValue(command, name);
             var tasks = new List<object>

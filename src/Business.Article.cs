@@ -467,7 +467,7 @@ namespace Business
                 }
             }
 
-            return editor.Article;
+            return editor?.Article;
         }
 
         /// <summary>

@@ -1790,7 +1790,7 @@ namespace Business
             {
                 if (declareAbsenceEditor.Absence)
                 {
-                    BusinessAssignedResource.Update(ideaAsgn.IdeaAsgnId, "ABSENT");
+                    BusinessAssignedResource.Update(ideaAsgn.IdeaAsgnId, "ABSENT", null);
                 }
                 else
                 {
@@ -1799,12 +1799,12 @@ namespace Business
                     {
                         if (sessions.StartDate < DateTime.Now && sessions.EndDate < DateTime.Now)
                         {
-                            BusinessAssignedResource.Update(ideaAsgn.IdeaAsgnId, "C");
+                            BusinessAssignedResource.Update(ideaAsgn.IdeaAsgnId, "C", null);
                         }
 
                         if (sessions.StartDate < DateTime.Now && sessions.EndDate > DateTime.Now)
                         {
-                            BusinessAssignedResource.Update(ideaAsgn.IdeaAsgnId, "I");
+                            BusinessAssignedResource.Update(ideaAsgn.IdeaAsgnId, "I", null);
                         }
                     }
                 }

@@ -78,10 +78,8 @@ namespace Business
                 if (BusinessCommon.CurrentProjectId > 0)
                 {
                     // The list is read once before the loop, from the same per-project cache that
-                    // IsEnabled uses. Switches created during this pass are not added to it, and
-                    // this method does not clear the cache entry. Until the entry for the project
-                    // is reloaded, IsEnabled reports a newly created switch as off, whatever its
-                    // declared default.
+                    // IsEnabled uses; the entry is cleared after the loop, so that the next read
+                    // sees the switches created during this pass.
                     var features = SearchFeature(BusinessCommon.CurrentProjectId);
                     // Every public nested type of Codes is one group of switches and every public
                     // field in it is one switch. The field name becomes the stored code and the
@@ -151,6 +149,7 @@ namespace Business
                             }
                         }
                     }
+                    CacheManager<List<FeatureDTO>>.Remove(string.Format("CachedFeatures_{0}", BusinessCommon.CurrentProjectId));
                 }
             }
         }

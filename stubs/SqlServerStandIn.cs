@@ -25,7 +25,7 @@ namespace SqlServerStandIn
                 string args = exec.Groups[2].Value.Trim();
                 var parts = SplitArgs(args).Select(a =>
                 {
-                    var named = Regex.Match(a, @"^@(\w+)\s*=\s*(.*)$", RegexOptions.Singleline);
+                    var named = Regex.Match(a.Trim(), @"^@(\w+)\s*=\s*(.*)$", RegexOptions.Singleline);
                     return named.Success ? named.Groups[1].Value.ToLowerInvariant() + " => " + named.Groups[2].Value.Trim() : a.Trim();
                 });
                 s = "select * from " + name + "(" + string.Join(", ", parts) + ")";

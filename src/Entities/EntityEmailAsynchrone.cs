@@ -13,6 +13,7 @@ namespace Entities
         public string Attachment { get; set; }
         public Dictionary<string, string> Attachments { get; set; }
         public string CustomAttachementFileName { get; set; }
-        public string DefaultSplit { get; set; }
+        /// <summary>Regex that splits To into recipients (the batch send's separators by default).</summary>
+        public string DefaultSplit { get; set; } = "[\\f\\n\\r,;]";
     }
 }

@@ -14,7 +14,13 @@ namespace Entities
             set { MessageId = value; }
         }
 
-        public string Type { get; set; }
+        /// <summary>The event type (OPEN, REQUEST, CANCELED...): the message's EventType.</summary>
+        public string Type
+        {
+            get { return EventType; }
+            set { EventType = value; }
+        }
+
         public int Capacity { get; set; }
         public bool? CommunityEnabled { get; set; }
         public string ExtId { get; set; }

@@ -34,9 +34,42 @@ namespace Entities
         public bool IsSessionLibre { get; set; }
         public string CommunityId { get; set; }
         public ProjectKind ProjectKind { get; set; }
+
+        EntityIdeaAsgn resourceTraining, activeSessionResourceTraining;
+        bool resourceTrainingRead, activeSessionResourceTrainingRead;
+
         public EntityTag Modality { get; set; }
-        public EntityIdeaAsgn ResourceTraining { get; set; }
-        public EntityIdeaAsgn ActiveSessionResourceTraining { get; set; }
+
+        /// <summary>The signed-in member's training record on the resource, read once from IdeaAsgn unless set.</summary>
+        public EntityIdeaAsgn ResourceTraining
+        {
+            get
+            {
+                if (!resourceTrainingRead)
+                {
+                    resourceTraining = Services.IdeaAsgn.GetTraining(IdeaId, false);
+                    resourceTrainingRead = true;
+                }
+                return resourceTraining;
+            }
+            set { resourceTraining = value; resourceTrainingRead = true; }
+        }
+
+        /// <summary>The signed-in member's training record tied to a session not yet ended, read once unless set.</summary>
+        public EntityIdeaAsgn ActiveSessionResourceTraining
+        {
+            get
+            {
+                if (!activeSessionResourceTrainingRead)
+                {
+                    activeSessionResourceTraining = Services.IdeaAsgn.GetTraining(IdeaId, true);
+                    activeSessionResourceTrainingRead = true;
+                }
+                return activeSessionResourceTraining;
+            }
+            set { activeSessionResourceTraining = value; activeSessionResourceTrainingRead = true; }
+        }
+
         public List<EntityTag> Themes { get; set; } = new List<EntityTag>();
         public List<EntityTag> Keywords { get; set; } = new List<EntityTag>();
         public List<EntityTag> SystemTags { get; set; } = new List<EntityTag>();

@@ -11,7 +11,7 @@ namespace Services
     public static class IdeaAsgn
     {
         const string Select = "select a.ideaasgn_id as idea_asgn_id, a.idea_id, a.pm_id as project_member_id, a.event_id, a.status, a.status_date, " +
-            "a.score::int as score, a.score_date, a.elapsedtime, a.target_date, i.title from IdeaAsgn a join Idea i on i.idea_id = a.idea_id ";
+            "a.score::int as score, a.score_date, a.elapsedtime, a.target_date, a.external_id, a.mandatory, i.title from IdeaAsgn a join Idea i on i.idea_id = a.idea_id ";
 
         public static EntityIdeaAsgn Get(int ideaAsgnId) => Db.First<EntityIdeaAsgn>(Select + "where a.ideaasgn_id = @ideaAsgnId", new { ideaAsgnId });
 
@@ -19,6 +19,21 @@ namespace Services
         public static EntityIdeaAsgn Get(int projectMemberId, int ideaId, int eventId) =>
             Db.First<EntityIdeaAsgn>(Select + "where a.pm_id = @projectMemberId and a.idea_id = @ideaId and (@eventId = 0 or a.event_id = @eventId) " +
                 "order by (a.event_id is null) desc, a.ideaasgn_id", new { projectMemberId, ideaId, eventId });
+
+        /// <summary>
+        /// The signed-in member's training record on the resource; with activeSession the latest one tied to a session not
+        /// yet ended. Null without a signed-in member.
+        /// </summary>
+        public static EntityIdeaAsgn GetTraining(int ideaId, bool activeSession)
+        {
+            var pMember = ideaId > 0 ? Common.CurrentPMember : null;
+            if (pMember == null)
+                return null;
+            if (!activeSession)
+                return Get(pMember.PMemberId, ideaId, 0);
+            return Db.First<EntityIdeaAsgn>(Select + "join Message m on m.message_id = a.event_id where a.pm_id = @projectMemberId and a.idea_id = @ideaId " +
+                "and (m.end_date is null or m.end_date >= now()) order by a.ideaasgn_id desc", new { projectMemberId = pMember.PMemberId, ideaId });
+        }
 
         public static void Save(EntityIdeaAsgn asgn) =>
             Db.Execute("update IdeaAsgn set event_id = @EventId, status = @Status, status_date = @StatusDate, score = @Score, score_date = @ScoreDate, " +

@@ -9,12 +9,13 @@ namespace Services
     public static class ServicesAPIAuth
     {
         /// <summary>
-        /// Creates a new valid key for the member, project and consumer and returns it (upper case).
+        /// Creates a new valid key for the member, project and consumer (under the consumer's application name) and returns it (upper case).
         /// </summary>
         public static string GetOAuthKey(int memberId, int projectId, int consumerId)
         {
             string key = Guid.NewGuid().ToString().ToUpperInvariant();
-            Db.Execute("insert into APIAuth (auth_key, member_id, project_id, consumer_id, valid) values (@key, @memberId, @projectId, @consumerId, 1)",
+            Db.Execute("insert into APIAuth (auth_key, member_id, project_id, consumer_id, app_name, valid) " +
+                "values (@key, @memberId, @projectId, @consumerId, (select app_name from Consumer where consumer_id = @consumerId), 1)",
                 new { key, memberId, projectId, consumerId });
             return key;
         }

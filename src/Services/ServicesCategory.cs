@@ -9,7 +9,8 @@ namespace Services
     {
         const string Select =
             "select t.tag_id, t.tag_id as category_id, t.project_id, t.parent_tag_id as parent_category_id, t.label, t.type, t.ext_id, " +
-            "t.undeletable <> 0 as undeletable, coalesce(nullif(tt.value, ''), t.label) as translated_label from Tag t " +
+            "t.undeletable <> 0 as undeletable, coalesce(nullif(tt.value, ''), t.label) as translated_label, t.illustration, t.color as db_color, " +
+            "t.display_on_home_page <> 0 as display_on_home_page, t.description, t.sort_cat, t.video, t.video_type, t.community_enabled, t.community_id, t.resource_id from Tag t " +
             "left join ObjectLng tt on tt.kind = 'Tag' and tt.field = 'label' and tt.object_id = t.tag_id and tt.lng = @lng ";
 
         public static EntityCategory Get(int tagId, string lng = "")

@@ -196,16 +196,20 @@ namespace Services
             return updated > 0;
         }
 
+        /// <summary>
+        /// Writes the attendance and cancellation-request fields of the registration; its status is managed by
+        /// ManageRegistration (a caller may change the status in between, and this leaves it alone).
+        /// </summary>
         public static void UpdateRegistration(EntityEventRegistration registration)
         {
-            Db.Execute("update EventRegistration set status = @Status, section_id = @SectionId, assigner_id = @AssignerId, is_absent = @IsAbsent, " +
+            Db.Execute("update EventRegistration set is_absent = coalesce(@IsAbsent, false), " +
                 "attendance_comment = @AttendanceComment, attendance_sent = @AttendanceSent, convention_sent = @ConventionSent, convocation_sent = @ConvocationSent, " +
                 "request_cancellation_caller_id = @RequestCancellationCallerId, request_cancellation_comment = @RequestCancellationComment, " +
                 "request_cancellation_status = @RequestCancellationStatus, validate_cancellation_comment = @ValidateCancellationComment, udate = now() " +
                 "where (@EventRegistrationId > 0 and registration_id = @EventRegistrationId) or (@EventRegistrationId <= 0 and message_id = @MessageId and pm_id = @ProjectMemberId)",
                 new
                 {
-                    registration.Status, registration.SectionId, registration.AssignerId, registration.IsAbsent, registration.AttendanceComment,
+                    registration.IsAbsent, registration.AttendanceComment,
                     registration.AttendanceSent, registration.ConventionSent, registration.ConvocationSent, registration.RequestCancellationCallerId,
                     registration.RequestCancellationComment, registration.RequestCancellationStatus, registration.ValidateCancellationComment,
                     registration.EventRegistrationId, registration.MessageId, registration.ProjectMemberId

@@ -10,6 +10,7 @@ namespace Services
     public static class ServicesExtPropDef
     {
         const string Select = "select d.extpropdef_id as ext_prop_def_id, d.project_id, d.ep_key as key, d.label, d.type, d.kind, d.is_idea_public, d.forced_in_learn, d.ext_id, " +
+            "d.family_id, d.sort_order, d.display_in_report, d.editable, d.mandatory, d.is_search_filter, d.is_search_filter_guest, " +
             "coalesce((select value from ObjectLng t where t.kind = 'ExtPropDef' and t.object_id = d.extpropdef_id and t.field = 'label' and t.lng = @lng), d.label) as translated_label " +
             "from ExtPropDef d ";
 
@@ -30,8 +31,15 @@ namespace Services
             Db.Query<EntityExtPropDef>(Select + "where d.project_id = @projectId and lower(d.ep_key) = lower(@key) order by d.extpropdef_id", new { projectId, key, lng = "" });
 
         public static void Update(EntityExtPropDef extPropDef) =>
-            Db.Execute("update ExtPropDef set ep_key = @Key, label = @Label, type = @Type, is_idea_public = @IsIdeaPublic, forced_in_learn = @ForcedInLearn " +
-                "where extpropdef_id = @ExtPropDefId", extPropDef);
+            Db.Execute("update ExtPropDef set ep_key = @Key, label = @Label, type = @Type, is_idea_public = @IsIdeaPublic, forced_in_learn = @ForcedInLearn, " +
+                "ext_id = @ExtId, kind = @Kind, family_id = @FamilyId, sort_order = @SortOrder, display_in_report = @DisplayInReport, editable = @Editable, " +
+                "mandatory = @Mandatory, is_search_filter = @IsSearchFilter, is_search_filter_guest = @IsSearchFilterGuest where extpropdef_id = @ExtPropDefId",
+                new
+                {
+                    extPropDef.Key, extPropDef.Label, extPropDef.Type, extPropDef.IsIdeaPublic, extPropDef.ForcedInLearn, extPropDef.ExtId, Kind = (int)extPropDef.Kind,
+                    extPropDef.FamilyId, extPropDef.SortOrder, extPropDef.DisplayInReport, extPropDef.Editable, extPropDef.Mandatory, extPropDef.IsSearchFilter,
+                    extPropDef.IsSearchFilterGuest, extPropDef.ExtPropDefId
+                });
 
         /// <summary>Deletes the definition with its values and translations.</summary>
         public static bool Drop(int id)

@@ -14,7 +14,7 @@ namespace Services
     {
         internal const string Columns = "i.idea_id, i.project_id, i.parent_idea_id, i.author_id, i.title, i.content, i.code, i.ext_id, i.ext_link, " +
             "i.status, (i.published <> 0) as published, (i.highlighted <> 0) as highlighted, i.highlighted_from, i.highlighted_to, i.illustration, i.language, " +
-            "i.view_count, i.media_id, i.cdate as creation_date";
+            "i.view_count, i.media_id, i.cdate as creation_date, i.is_session_libre";
 
         const string Select = "select " + Columns + ", coalesce((select avg(v.value) from IdeaVote v where v.idea_id = i.idea_id), 0)::float8 as rate from Idea i ";
 
@@ -31,8 +31,11 @@ namespace Services
             idea.IdeaExpPropList = Db.Query<EntityIdeaExtProp>("select ep_key as key, ep_value as value from IdeaExtProp where idea_id = @id order by ep_key", new { id });
             idea.Keywords = Tags(id, "t.type = 0");
             idea.SystemTags = Tags(id, "t.type <> 0");
+            // The modality is the resource's system tag of type 2 and above.
+            idea.Modality = idea.SystemTags.FirstOrDefault(t => (int)t.Type >= 2);
             idea.Themes = GetCategories(id);
             idea.Destinations = GetDestination(id);
+            idea.Referents = ServicesResourceReferents.GetAllByResourceId(id);
             return idea;
         }
 
@@ -89,7 +92,7 @@ namespace Services
             Db.Execute("update Idea set title = @Title, content = @Content, code = @Code, ext_id = @ExtId, ext_link = @ExtLink, status = @Status, " +
                 "published = case when @Published then 1 else 0 end, highlighted = case when @Highlighted then 1 else 0 end, highlighted_from = @HighlightedFrom, " +
                 "highlighted_to = @HighlightedTo, illustration = @Illustration, language = @Language, parent_idea_id = @ParentIdeaId, author_id = @AuthorId, " +
-                "media_id = @MediaId where idea_id = @IdeaId", idea);
+                "media_id = @MediaId, is_session_libre = @IsSessionLibre where idea_id = @IdeaId", idea);
             if (updateLucene)
                 UpdateLucene(idea.IdeaId);
         }
@@ -103,9 +106,9 @@ namespace Services
 
         public static void UpdateLucene(int ideaId)
         {
-            var path = Db.First<string>("select p.lucene_index_path from Project p join Idea i on i.project_id = p.project_id where i.idea_id = @ideaId", new { ideaId });
-            if (!string.IsNullOrEmpty(path))
-                ServicesLuceneIndexer.IndexIdea(ideaId, path);
+            var project = Db.First<EntityProject>("select p.project_id, p.lucene_index_path from Project p join Idea i on i.project_id = p.project_id where i.idea_id = @ideaId", new { ideaId });
+            if (project != null)
+                ServicesLuceneIndexer.IndexIdea(ideaId, ServicesLuceneIndexer.IndexPath(project.ProjectId, project.LuceneIndexPath));
         }
 
         public static int IncrementViewCount(int projectMemberId, int ideaId)

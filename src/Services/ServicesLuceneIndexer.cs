@@ -53,11 +53,15 @@ namespace Services
             return HtmlEntity.DeEntitize(doc.DocumentNode.InnerText);
         }
 
+        /// <summary>The folder of the project's index: its own path, else the default folder of the filer.</summary>
+        public static string IndexPath(int projectId, string luceneIndexPath) =>
+            string.IsNullOrWhiteSpace(luceneIndexPath) ? kernel.CfgVar.LUCENE_INDEX_PATH + "tipi_" + projectId : luceneIndexPath;
+
         /// <summary>Rebuilds the index of the project's ideas in the folder.</summary>
         public static void IndexProject(int projectId, string luceneIndexPath)
         {
             var ideas = Db.Query<IdeaText>(Select + "where i.project_id = @projectId", new { projectId });
-            using (var writer = OpenWriter(luceneIndexPath, OpenMode.CREATE))
+            using (var writer = OpenWriter(IndexPath(projectId, luceneIndexPath), OpenMode.CREATE))
             {
                 foreach (var idea in ideas)
                     writer.AddDocument(ToDocument(idea));

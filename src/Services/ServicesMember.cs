@@ -9,7 +9,7 @@ namespace Services
     /// </summary>
     public static class ServicesMember
     {
-        internal const string Columns = "m.member_id, m.email, m.fname as first_name, m.lname as last_name, m.culture, m.country, m.gender";
+        internal const string Columns = "m.member_id, m.email, m.email as email_calcultated, m.fname as first_name, m.lname as last_name, m.culture, m.country, m.gender, m.is_external, m.api_consumer_ext_id";
 
         internal const string PMemberColumns = "pm.pm_id as p_member_id, pm.member_id, pm.project_id, m.email, m.fname as first_name, m.lname as last_name, " +
             "coalesce(pm.culture, m.culture) as culture, (pm.disabled <> 0) as is_disabled, (pm.ishidden <> 0) as is_hidden, (pm.isowner <> 0) as is_owner";
@@ -32,9 +32,14 @@ namespace Services
             Db.Query<EntityMember>("select " + Columns + " from Member m join ProjectMember pm on pm.member_id = m.member_id where pm.project_id = @projectId order by m.lname, m.fname",
                 new { projectId });
 
-        public static EntityPMember GetProjectMember(int projectId, int memberId) =>
-            Db.First<EntityPMember>("select " + PMemberColumns + " from ProjectMember pm join Member m on m.member_id = pm.member_id " +
+        public static EntityPMember GetProjectMember(int projectId, int memberId)
+        {
+            var projectMember = Db.First<EntityPMember>("select " + PMemberColumns + " from ProjectMember pm join Member m on m.member_id = pm.member_id " +
                 "where pm.project_id = @projectId and pm.member_id = @memberId", new { projectId, memberId });
+            if (projectMember != null)
+                projectMember.Member = Get(memberId);
+            return projectMember;
+        }
 
         /// <summary>The project member id of the member in the project, 0 when he has none (or only a disabled one).</summary>
         public static int GetProjectMemberId(int projectId, int memberId, bool includeDisabled = false) =>

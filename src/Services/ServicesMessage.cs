@@ -10,7 +10,7 @@ namespace Services
     public static class ServicesMessage
     {
         internal const string Columns = "m.message_id, m.project_id, m.parent_id, m.author_id, m.title, m.content, m.ext_id, m.status, m.event_type, " +
-            "m.start_date, m.end_date, m.capacity, (m.is_highlighted <> 0) as is_highlighted, m.highlighted_from, m.highlighted_to, m.cdate as creation_date";
+            "m.start_date, m.end_date, m.capacity, m.location, (m.is_highlighted <> 0) as is_highlighted, m.highlighted_from, m.highlighted_to, m.cdate as creation_date";
 
         static List<EntityMessage> Query(string where, object param) => Db.Query<EntityMessage>("select " + Columns + " from Message m " + where, param);
 
@@ -54,10 +54,15 @@ namespace Services
         public static IEnumerable<EntityMessage> GetMessageByTheme(int themeId) =>
             Query("join MessageCategory c on c.message_id = m.message_id where c.tag_id = @themeId order by m.cdate desc", new { themeId });
 
-        public static void Save(EntityMessage message) =>
+        /// <summary>Writes the message; an event also gets its capacity and external id.</summary>
+        public static void Save(EntityMessage message)
+        {
             Db.Execute("update Message set title = @Title, content = @Content, status = @Status, event_type = @EventType, start_date = @StartDate, end_date = @EndDate, " +
-                "parent_id = @ParentId, is_highlighted = case when @IsHighlighted then 1 else 0 end, highlighted_from = @HighlightedFrom, " +
+                "parent_id = @ParentId, location = @Location, is_highlighted = case when @IsHighlighted then 1 else 0 end, highlighted_from = @HighlightedFrom, " +
                 "highlighted_to = @HighlightedTo where message_id = @MessageId", message);
+            if (message is EntityEvent session)
+                Db.Execute("update Message set capacity = @Capacity, ext_id = @ExtId where message_id = @MessageId", new { session.Capacity, session.ExtId, session.MessageId });
+        }
 
         /// <summary>Deletes the message with everything that hangs on it.</summary>
         public static bool Delete(int messageId)
@@ -117,7 +122,7 @@ namespace Services
             Db.Scalar<int>("insert into MessageComment (message_id, author_id, content, parent_id) values (@messageId, @projectMemberId, @content, nullif(@parentCommentId, 0)) " +
                 "returning comment_id", new { messageId, projectMemberId, content, parentCommentId });
 
-        const string Registrations = "select r.registration_id, r.message_id, r.pm_id as project_member_id, r.status, r.is_absent, r.attendance_comment, " +
+        const string Registrations = "select r.registration_id as event_registration_id, r.message_id, r.pm_id as project_member_id, r.status, r.is_absent, r.attendance_comment, " +
             "r.cdate as \"_CreationDate\" from EventRegistration r ";
 
         public static IEnumerable<EntityEventRegistration> GetEventRegistration(int messageId) =>

@@ -91,7 +91,8 @@ namespace Services
         public static void UnRevoke(int projectMemberId) =>
             Db.Execute("update ProjectMember set disabled = 0 where pm_id = @projectMemberId", new { projectMemberId });
 
-        public static string GetExtProp(string key, int projectMemberId) => ExtPropStore.Get(Store, key, projectMemberId);
+        /// <summary>The value of the member's extended property; an empty string when it has none (callers compare and parse it directly).</summary>
+        public static string GetExtProp(string key, int projectMemberId) => ExtPropStore.Get(Store, key, projectMemberId) ?? string.Empty;
 
         public static List<KeyValuePair<string, string>> GetExtProps(int projectMemberId) => ExtPropStore.GetAll(Store, projectMemberId);
 
@@ -208,10 +209,11 @@ namespace Services
             Db.Scalar<DateTime?>("select max(cdate) from TraceLog where member_id = @memberId and verb = 'launched' and object = 'idea' and object_id = @resourceId",
                 new { memberId, resourceId });
 
-        public static EntityIdeaAsgn GetIdeaAsgn(int projectMemberId, int ideaId) =>
-            Db.First<EntityIdeaAsgn>("select a.ideaasgn_id as idea_asgn_id, a.idea_id, a.event_id, a.status, a.status_date, a.score, a.score_date, a.elapsedtime, " +
-                "a.target_date, i.title from IdeaAsgn a join Idea i on i.idea_id = a.idea_id where a.pm_id = @projectMemberId and a.idea_id = @ideaId order by a.ideaasgn_id desc",
-                new { projectMemberId, ideaId });
+        /// <summary>The member's assignment (resource training) of that id, with the resource title.</summary>
+        public static EntityIdeaAsgn GetIdeaAsgn(int projectMemberId, int ideaAsgnId) =>
+            Db.First<EntityIdeaAsgn>("select a.ideaasgn_id as idea_asgn_id, a.idea_id, a.pm_id as project_member_id, a.event_id, a.status, a.status_date, a.score::int as score, " +
+                "a.score_date, a.elapsedtime, a.target_date, i.title from IdeaAsgn a join Idea i on i.idea_id = a.idea_id where a.pm_id = @projectMemberId and a.ideaasgn_id = @ideaAsgnId",
+                new { projectMemberId, ideaAsgnId });
 
         public static List<EntityIdea> GetIdeas(int projectMemberId) =>
             Db.Query<EntityIdea>(ServicesProject.IdeaSelect + " where i.author_id = @projectMemberId order by i.cdate desc", new { projectMemberId });
@@ -375,18 +377,20 @@ namespace Services
         public static EntityEventRegistration GetEventRegistrationById(int id) =>
             Db.First<EntityEventRegistration>(RegistrationSelect + " where r.registration_id = @id", new { id });
 
-        /// <summary>The event (session) message the member is registered to, with the registration status.</summary>
+        /// <summary>The event (session) message the member is registered to; Status and AssignerId are the registration's.</summary>
+        static string RegisteredMessageSelect => "select " + ServicesMessage.Columns.Replace("m.status", "r.status") + ", r.assigner_id from Message m";
+
         public static EntityMessage GetEventReg(int projectMemberId, int eventId) =>
-            Db.First<EntityMessage>(MessageSelect.Replace(" from Message m", ", r.status as registration_status from Message m") +
+            Db.First<EntityMessage>(RegisteredMessageSelect +
                 " join EventRegistration r on r.message_id = m.message_id where r.pm_id = @projectMemberId and m.message_id = @eventId",
                 new { projectMemberId, eventId });
 
         public static List<EntityMessage> GetEventRegs(int projectMemberId) =>
-            Db.Query<EntityMessage>(MessageSelect + " join EventRegistration r on r.message_id = m.message_id where r.pm_id = @projectMemberId order by m.start_date",
+            Db.Query<EntityMessage>(RegisteredMessageSelect + " join EventRegistration r on r.message_id = m.message_id where r.pm_id = @projectMemberId order by m.start_date",
                 new { projectMemberId });
 
         public static List<EntityMessage> GetEventRegistration(int projectMemberId, int ideaId) =>
-            Db.Query<EntityMessage>(MessageSelect + " join EventRegistration r on r.message_id = m.message_id join IdeaEvent x on x.event_id = m.message_id " +
+            Db.Query<EntityMessage>(RegisteredMessageSelect + " join EventRegistration r on r.message_id = m.message_id join IdeaEvent x on x.event_id = m.message_id " +
                 "where r.pm_id = @projectMemberId and x.idea_id = @ideaId order by m.start_date", new { projectMemberId, ideaId });
 
         public static bool RequestEventRegistration(int eventId, int projectMemberId) =>

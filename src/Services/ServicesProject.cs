@@ -14,7 +14,7 @@ namespace Services
     public static class ServicesProject
     {
         internal const string ProjectSelect =
-            "select project_id, title, kind, domain, url, lucene_index_path, parent_project_id, culture from Project";
+            "select project_id, title, kind, domain, url, lucene_index_path, parent_project_id, culture, has_agreement, has_guest_access from Project";
 
         internal const string TagSelect =
             "select t.tag_id, t.project_id, t.parent_tag_id as parent_category_id, t.label, t.type, t.ext_id, " +
@@ -50,7 +50,7 @@ namespace Services
         {
             var projectId = Db.Scalar<int>(
                 "insert into Project (title, kind, domain, parent_project_id) values (@title, @kind, @domain, @parent) returning project_id",
-                new { title, kind = (int)kind, domain, parent = parentProjectId > 0 ? parentProjectId : (int?)null });
+                new { title, kind = (int)kind, domain = string.IsNullOrEmpty(domain) ? null : domain, parent = parentProjectId > 0 ? parentProjectId : (int?)null });
             if (authorId > 0)
             {
                 var pmId = AddMember(authorId, projectId);
@@ -68,8 +68,9 @@ namespace Services
             Db.First<EntityProject>(ProjectSelect + " where lower(domain) = lower(@domain) order by project_id", new { domain });
 
         public static void Update(EntityProject project) =>
-            Db.Execute("update Project set title = @Title, domain = @Domain, url = @Url, lucene_index_path = @LuceneIndexPath where project_id = @ProjectId",
-                new { project.Title, project.Domain, project.Url, project.LuceneIndexPath, project.ProjectId });
+            Db.Execute("update Project set title = @Title, domain = @Domain, url = @Url, lucene_index_path = @LuceneIndexPath, " +
+                "has_agreement = @HasAgreement, has_guest_access = @HasGuestAccess where project_id = @ProjectId",
+                new { project.Title, project.Domain, project.Url, project.LuceneIndexPath, project.HasAgreement, project.HasGuestAccess, project.ProjectId });
 
         public static List<EntityProject> GetProjectsAccess(int memberId, ProjectKind kind) =>
             Db.Query<EntityProject>(
@@ -161,7 +162,8 @@ namespace Services
         public static List<EntityExtPropDef> GetExtPropDef(int projectId) =>
             Db.Query<EntityExtPropDef>(
                 "select d.extpropdef_id as ext_prop_def_id, d.project_id, d.family_id, d.ext_id, d.ep_key as key, d.type, d.label, " +
-                "coalesce(t.value, d.label) as translated_label, d.is_idea_public, d.forced_in_learn, d.kind, d.sort_order from ExtPropDef d " +
+                "coalesce(t.value, d.label) as translated_label, d.is_idea_public, d.forced_in_learn, d.kind, d.sort_order, d.display_in_report, d.editable, d.mandatory, " +
+                "d.is_search_filter, d.is_search_filter_guest from ExtPropDef d " +
                 "left join ObjectLng t on t.kind = 'ExtPropDef' and t.field = 'label' and t.object_id = d.extpropdef_id and t.lng = @lng " +
                 "where d.project_id = @projectId order by d.sort_order, d.extpropdef_id",
                 new { projectId = Pid(projectId), lng = Common.CurrentCulture ?? "" });

@@ -37,8 +37,10 @@ namespace Services
             Db.Scalar<int?>("insert into Tag (project_id, label, type) values (@projectId, @label, @type) returning tag_id",
                 new { projectId, label, type = isSystem ? 2 : 0 });
 
+        /// <summary>Updates the tag; a tag without project (0) stays in its own.</summary>
         public static void Save(EntityTag tag) =>
-            Db.Execute("update Tag set label = @Label, ext_id = @ExtId, parent_tag_id = @parent, undeletable = @undeletable, type = @type, project_id = @ProjectId " +
+            Db.Execute("update Tag set label = @Label, ext_id = @ExtId, parent_tag_id = @parent, undeletable = @undeletable, type = @type, " +
+                "project_id = coalesce(nullif(@ProjectId, 0), project_id) " +
                 "where tag_id = @TagId",
                 new
                 {
@@ -53,7 +55,8 @@ namespace Services
 
         public static void UpdateTheme(EntityTag theme) =>
             Db.Execute("update Tag set label = @Label, ext_id = @ExtId, parent_tag_id = @parent, type = 1, illustration = @Illustration, color = @DBColor, " +
-                "display_on_home_page = @home where tag_id = @TagId",
+                "display_on_home_page = @home, description = @Description, sort_cat = @SortCat, video = @Video, video_type = @VideoType, " +
+                "community_enabled = @CommunityEnabled, community_id = @CommunityId, resource_id = @ResourceId where tag_id = @TagId",
                 new
                 {
                     theme.Label,
@@ -62,6 +65,13 @@ namespace Services
                     theme.Illustration,
                     theme.DBColor,
                     home = theme.DisplayOnHomePage == true ? 1 : 0,
+                    theme.Description,
+                    theme.SortCat,
+                    theme.Video,
+                    theme.VideoType,
+                    CommunityEnabled = theme.CommunityEnabled == true,
+                    theme.CommunityId,
+                    theme.ResourceId,
                     theme.TagId
                 });
 

@@ -52,12 +52,13 @@ namespace kernel
         public static string BACKUP_STORAGE_PATH => FilerFolder("BACKUP_STORAGE_PATH", "backup");
         public static string DATAFLOW_STORAGE_PATH => FilerFolder("DATAFLOW_STORAGE_PATH", "dataflow");
         public static string DOC_STORAGE_TEMPDIR => FilerFolder("DOC_STORAGE_TEMPDIR", "doctemp");
+        public static string WKHTMLTOPDF_PATH => Setting("WKHTMLTOPDF_PATH", "wkhtmltopdf");
         public static string LUCENE_INDEX_PATH => FilerFolder("LUCENE_INDEX_PATH", "lucene");
         public static string IFRAME_PACKAGE_PATH_WEB_CONF => FilerFolder("IFRAME_PACKAGE_PATH_WEB_CONF", "iframepackage");
         public static string LastLaunchPlannification => Setting("LastLaunchPlannification", FILER_PATH + "LastLaunchPlannification.txt");
         public static string SPOC_VALIDATION_NEXT_BTN => Setting("SPOC_VALIDATION_NEXT_BTN", FILER_PATH + "xml/SpocValidationNextBtn.xml");
-        public static string WindowsDefenderPath => Setting("WindowsDefenderPath", @"C:\Program Files\Windows Defender\MpCmdRun.exe");
-        public static string ALLOWED_EXTENSIONS_DOCUMENTS => Setting("ALLOWED_EXTENSIONS_DOCUMENTS", ".pdf,.doc,.docx,.xls,.xlsx,.ppt,.pptx,.txt,.csv,.jpg,.jpeg,.png,.gif,.zip");
+        public static string WindowsDefenderPath => Setting("WindowsDefenderPath", System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Antivirus", "MpCmdRun.sh"));
+        public static string ALLOWED_EXTENSIONS_DOCUMENTS => Setting("ALLOWED_EXTENSIONS_DOCUMENTS", "pdf,doc,docx,xls,xlsx,ppt,pptx,txt,csv,jpg,jpeg,png,gif,zip");
         public static string WhiteListExtensions => Setting("WhiteListExtensions", ".pdf,.doc,.docx,.xls,.xlsx,.ppt,.pptx,.txt,.csv,.jpg,.jpeg,.png,.gif,.mp4,.mp3,.zip");
         public static string ScormWhiteListExtensions => Setting("ScormWhiteListExtensions", ".html,.htm,.js,.css,.json,.xml,.xsd,.dtd,.txt,.jpg,.jpeg,.png,.gif,.svg,.mp3,.mp4,.woff,.woff2,.ttf,.eot,.swf,.pdf");
 
@@ -145,8 +146,8 @@ namespace kernel
         public static string LuccaApiKey => Setting("LuccaApiKey", "");
         public static string SyfadisDynamicSearch => Setting("SyfadisDynamicSearch", "http://127.0.0.1:8082/search");
         public static string SyfadisTrainingView => Setting("SyfadisTrainingView", "http://127.0.0.1:8082/training/");
-        public static string SyfadisDeepLinkSSO => Setting("SyfadisDeepLinkSSO", "http://127.0.0.1:8082/sso");
-        public static string SyfadisDeepLinkEvaluationNotSSO => Setting("SyfadisDeepLinkEvaluationNotSSO", "http://127.0.0.1:8082/evaluation");
+        public static string SyfadisDeepLinkSSO => Setting("SyfadisDeepLinkSSO", "http://127.0.0.1:8082/sso/[traineeId]/[trainingId]/[trainingSessionId]");
+        public static string SyfadisDeepLinkEvaluationNotSSO => Setting("SyfadisDeepLinkEvaluationNotSSO", "http://127.0.0.1:8082/evaluation/[traineeId]/[trainingId]/[trainingSessionId]");
         public static string SyfadisDeepLinkRegistration => Setting("SyfadisDeepLinkRegistration", "http://127.0.0.1:8082/registration/[trainingId]");
         public static string ORACLE_LAUNCH_RESOURCE => Setting("ORACLE_LAUNCH_RESOURCE", "http://127.0.0.1:8083/launch/[learningitemid]/[assignmentrecordid]/[activitylearningitemid]");
         public static string ORACLE_REQUEST_RESOURCE_TRAINING => Setting("ORACLE_REQUEST_RESOURCE_TRAINING", "http://127.0.0.1:8083/request/[learningitemid]");

@@ -38,7 +38,7 @@ namespace kernel
                 ProjectId = row.ProjectId;
                 Title = row.Title;
                 Domain = row.Domain;
-                LuceneIndexPath = row.LuceneIndexPath;
+                LuceneIndexPath = ServicesLuceneIndexer.IndexPath(row.ProjectId, row.LuceneIndexPath);
             }
         }
 

@@ -13,10 +13,11 @@ namespace kernel
             return Db.Scalar<bool>("select exists (select 1 from Member where lower(email) = lower(@email))", new { email });
         }
 
-        /// <summary>The member, project and consumer of a valid (still valid) API key (table "result").</summary>
+        /// <summary>The member, project and consumer of a valid (still valid) API key (table "result"); null when no key matches.</summary>
         public static DataSet GetAuthInfo(string key)
         {
-            return KernelData.DataSet("select member_id, project_id, consumer_id from APIAuth where upper(auth_key) = @key and valid = 1", new { key });
+            var ds = KernelData.DataSet("select member_id, project_id, consumer_id from APIAuth where upper(auth_key) = @key and valid = 1", new { key });
+            return ds.Tables[0].Rows.Count > 0 ? ds : null;
         }
 
         public static void WriteLogLine(int consumerId, int memberId, string action, int objectId)

@@ -395,11 +395,11 @@ namespace mltctrl
         }
 
         /// <summary>
-        /// Text of a file, empty when the file does not exist.
+        /// Text of a file, null when the file does not exist.
         /// </summary>
         public static string GetTextFromFile(string path)
         {
-            return File.Exists(path) ? File.ReadAllText(path) : string.Empty;
+            return File.Exists(path) ? File.ReadAllText(path) : null;
         }
 
         public static XmlDocument GetXml(string path)

@@ -69,15 +69,20 @@ namespace Elmah
 
         static string ConnectionString()
         {
-            string value;
+            string value = null;
             try
             {
                 value = ConfigurationManager.AppSettings["ConnectionString"];
             }
             catch (NullReferenceException)
             {
-                // Mono's web configuration fails when an HttpContext is set outside a hosted application.
-                value = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["ConnectionString"]?.Value;
+            }
+            // Mono's web configuration fails, or reads no appSettings, when an HttpContext is set outside a hosted
+            // application: the program's own .config is read then.
+            if (value == null)
+            {
+                var map = new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile };
+                value = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None).AppSettings.Settings["ConnectionString"]?.Value;
             }
             return value ?? "Host=127.0.0.1;Port=5432;Database=business;Username=postgres;Password=postgres";
         }

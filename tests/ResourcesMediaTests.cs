@@ -1,0 +1,60 @@
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using Entities;
+using kernel.Enums;
+using Models.Areas.BackOffice.EditorFor;
+using Models.Areas.Shared;
+using Xunit;
+
+namespace Business.Tests
+{
+    public class ResourcesMediaTests
+    {
+        static string Zip(params string[] names)
+        {
+            string path = Path.Combine(Path.GetTempPath(), TestData.Unique("pkg") + ".zip");
+            using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
+            {
+                foreach (var name in names)
+                {
+                    using (var writer = new StreamWriter(zip.CreateEntry(name).Open()))
+                    {
+                        writer.Write("<html>" + name + "</html>");
+                    }
+                }
+            }
+            return path;
+        }
+
+        [Fact]
+        public void IframePackageImportedWithItsMediaAndResource()
+        {
+            var member = TestData.SignedIn();
+            // No index file at the root of the archive: refused.
+            Assert.NotEqual(string.Empty, BusinessIframePackage.Import(Zip("site/index.html"), null, true, "refused"));
+
+            Assert.Equal(string.Empty, BusinessIframePackage.Import(Zip("index.html", "css/site.css"), null, true, "Visite"));
+            var package = BusinessIframePackage.GetAll().Single(p => p.Name == "Visite" && p.AuthorId == member.PMemberId);
+            string folder = (kernel.CfgVar.IFRAME_PACKAGE_PATH_WEB_CONF + package.PathDirectory + "/").Replace('\\', '/');
+            Assert.True(File.Exists(folder + "index.html"));
+            Assert.True(File.Exists(folder + "css/site.css"));
+            var media = BusinessMedia.GetAll(null, MediaKind.UploadedMediaIframe).Single(m => m.RelationalId == package.Id);
+            Assert.Equal("Visite", BusinessMedia.Get(media.Id.Value).Name);
+            // The package comes with a published resource (a capsule) showing its media.
+            var capsule = BusinessResource.GetAll(member.ProjectId).Single();
+            Assert.Equal("Visite", capsule.Title);
+            Assert.Equal(media.Id, capsule.MediaId);
+            Assert.Equal("true", BusinessResource.GetExtProp("SYS_IsCapsule", capsule.IdeaId));
+
+            // A new import of the same package replaces its files in the same folder.
+            Assert.Equal(string.Empty, BusinessIframePackage.Import(Zip("index.html"), package.Id, true, "Visite"));
+            Assert.False(File.Exists(folder + "css/site.css"));
+
+            var renamed = BusinessIframePackage.Save(new EditorForIframePackage { IframePackage = package, Label = new VMTextBox(" Visite 2 "), Code = new VMTextBox("V2") });
+            Assert.Equal("Visite 2", BusinessIframePackage.Get(package.Id.Value).Name);
+            Assert.True(BusinessIframePackage.Delete(renamed.Id.Value));
+            Assert.True(BusinessIframePackage.Get(package.Id.Value).Deleted);
+        }
+    }
+}
