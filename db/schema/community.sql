@@ -1,1 +1,0 @@
--- Objects of the community area.
