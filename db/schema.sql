@@ -1081,9 +1081,6 @@ alter table EventRegistration add column if not exists mandatory boolean;
 alter table Project add column if not exists has_agreement boolean not null default false;
 alter table Project add column if not exists has_guest_access boolean not null default false;
 
--- The platform's own consumer answers to the key of the APIConsumerKey setting (BusinessUser.CreateUser).
-update Consumer set consumer_key = 'business-consumer-key' where consumer_id = 1;
-
 -- ====================================================================================================
 -- Resources catalogue
 -- Objects of the resources area.
@@ -1580,10 +1577,7 @@ end $$;
 create or replace function dbo.DatetimeToDate(d timestamptz, format text) returns timestamp language sql as
 $$ select date_trunc('day', d::timestamp) $$;
 
--- The platform's own API consumer with the key of the .config (APIConsumerKey), which the batch's warm-up account
--- registers through; made here when the consumer does not exist yet (schema.sql adds it last otherwise).
+-- The platform's own API consumer (CfgVar.ConsumerId, CfgVar.API_APPNAME), with the key of the APIConsumerKey setting:
+-- members register through it (BusinessMember.Create, BusinessUser.CreateUser).
 insert into Consumer (consumer_id, consumer_key, app_name) select 1, 'business-consumer-key', 'business' where not exists (select 1 from Consumer);
-
--- The platform's own API consumer (CfgVar.ConsumerId, CfgVar.API_APPNAME): members register through it.
-insert into Consumer (consumer_id, consumer_key, app_name) select 1, md5(random()::text), 'business' where not exists (select 1 from Consumer);
 do $$ begin perform setval(pg_get_serial_sequence('consumer', 'consumer_id'), greatest(1, (select max(consumer_id) from Consumer))); end $$;

@@ -187,6 +187,19 @@ namespace Business.Tests
         }
 
         [Fact]
+        public void UserIsCreatedHiddenThroughTheApiConsumer()
+        {
+            var project = TestData.Project();
+            string email = TestData.Unique("user") + "@example.org";
+            Assert.True(BusinessUser.CreateUser(" " + email, " Grace", "Hopper ", project.ProjectId, "en-US", "hash", false));
+            var member = BusinessMember.GetByEmail(email);
+            Assert.Equal("Grace", member.FirstName);
+            var pMember = BusinessProjectMember.Get(project.ProjectId, member.MemberId);
+            Assert.True(pMember.IsHidden);
+            Assert.Equal("en-US", new kernel.Member(member.MemberId).Culture);
+        }
+
+        [Fact]
         public void SessionHelpersKeepGuestModeRolesAndCookies()
         {
             var member = TestData.SignedIn();
