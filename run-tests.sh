@@ -4,4 +4,5 @@ set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 bash db/setup.sh
-dotnet test Business.slnx
+dotnet build Business.slnx
+dotnet test Business.slnx --no-build
