@@ -42,6 +42,8 @@ namespace Business.Tests
             Assert.Equal("Completed", new SpocBean(bean.BeanId).GetPMStatus(member.PMemberId, promotion));
             Assert.Equal(new[] { section.SectionId }, BusinessSpoc.GetValidatedSections(member.PMemberId, resource.IdeaId));
             Assert.True(BusinessSpoc.ValidateBean(member.PMemberId, bean.BeanId, promotion));
+            var progress = BusinessSpoc.GetInstructorDashboard(promotion).Tables[0].Rows[0];
+            Assert.Equal(new object[] { member.PMemberId, 1, 1 }, new[] { progress["pm_id"], progress["completed_beans"], progress["total_beans"] });
 
             // Instructors of the promotion.
             var instructor = TestData.Member(BusinessProject.Get(member.ProjectId));

@@ -123,7 +123,7 @@ namespace Services
         /// <summary>Progress of the session's registered members: beans completed out of the spoc's beans, optionally within an organisation.</summary>
         public static DataSet GetInstructorDashboard(int sessionId, int? organizationId) =>
             DataSetQuery.Fill("select pm.pm_id, m.fname, m.lname, m.email, r.status as registration_status, " +
-                "(select count(*) from SpocBeanStatus st where st.pm_id = pm.pm_id and st.session_id = @sessionId and st.status = 'completed')::int as completed_beans, " +
+                "(select count(*) from SpocBeanStatus st where st.pm_id = pm.pm_id and st.session_id = @sessionId and lower(st.status) = 'completed')::int as completed_beans, " +
                 "(select count(*) from SpocBean b join SpocSection s on s.section_id = b.section_id join SpocSession ss on ss.spoc_id = s.spoc_id " +
                 "where ss.session_id = @sessionId)::int as total_beans from EventRegistration r join ProjectMember pm on pm.pm_id = r.pm_id " +
                 "join Member m on m.member_id = pm.member_id where r.message_id = @sessionId and (@organizationId::int is null or exists (select 1 from PMemberOrganisation po " +
