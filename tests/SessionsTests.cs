@@ -272,7 +272,7 @@ namespace Business.Tests
                 Places = new VMDropDownList(place.Id.ToString()), City = new VMTextBox("Lyon"), PostalCode = new VMTextBox("69000"), Location = new VMTextBox("here"), Type = new VMDropDownList("OPEN")
             }, null, null, ExtPropDefKind.EVENT, member);
             // The place's own address is used: city and location are blanked.
-            Assert.Null(BusinessEvent.GetExtProp("City", session.EventId));
+            Assert.Equal("", BusinessEvent.GetExtProp("City", session.EventId));
             Assert.Equal("", BusinessEvent.Get(session.EventId).Location);
             Assert.Equal(new[] { place.Id }, BusinessEvent.GetPlaces(session.EventId).Select(x => x.Id));
             Assert.Contains(BusinessEvent.GetAllUsedPlaces(), x => x.Id == place.Id);

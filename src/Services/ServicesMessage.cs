@@ -74,7 +74,7 @@ namespace Services
             return Db.Execute("delete from Message where message_id = @messageId", new { messageId }) > 0;
         }
 
-        public static string GetExtProp(string key, int messageId) => ExtPropStore.Get(ExtPropStore.Message, key, messageId);
+        public static string GetExtProp(string key, int messageId) => ExtPropStore.Get(ExtPropStore.Message, key, messageId) ?? "";
 
         public static List<KeyValuePair<string, string>> GetExtProps(int messageId) => ExtPropStore.GetAll(ExtPropStore.Message, messageId);
 
