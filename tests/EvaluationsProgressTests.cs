@@ -227,7 +227,7 @@ namespace Business.Tests
             var report = BusinessCustomReports.Save(new EditorForReport
             {
                 Title = new VMTextBox("Attendance"), Description = new VMTextArea("per month\nper member"), ExternalId = new VMTextBox(extId), FileName = "attendance.sql"
-            }, new PostedForm(form), member.ProjectId);
+            }, new ResourcesData.PostedForm(form), member.ProjectId);
             Assert.Equal("per month<br/>per member", BusinessCustomReports.Get(report.Id).Description);
             Assert.Equal(report.Id, BusinessCustomReports.GetByFileName("attendance.sql", member.ProjectId).Id);
             Assert.True(BusinessCustomReports.Exist(0, extId));
@@ -243,22 +243,6 @@ namespace Business.Tests
             Assert.Null(updated.ExtId);
             Assert.Equal("attendance.sql", updated.FileName);
             Assert.Throws<NullReferenceException>(() => BusinessCustomReports.Save(null, null, member.ProjectId));
-        }
-
-        /// <summary>A posted back-office form, as the web front end hands the request on.</summary>
-        class PostedForm : HttpRequestBase
-        {
-            class Values : UnvalidatedRequestValuesBase
-            {
-                readonly NameValueCollection form;
-                public Values(NameValueCollection form) { this.form = form; }
-                public override NameValueCollection Form => form;
-            }
-
-            readonly NameValueCollection form;
-            public PostedForm(NameValueCollection form) { this.form = form; }
-            public override UnvalidatedRequestValuesBase Unvalidated => new Values(form);
-            public override NameValueCollection Form => form;
         }
     }
 }

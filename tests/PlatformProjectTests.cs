@@ -90,14 +90,14 @@ namespace Business.Tests
             };
             var titles = new System.Collections.Generic.Dictionary<string, string>();
             var contents = new System.Collections.Generic.Dictionary<string, string>();
-            BusinessTranslations.Save(new FormRequest(form), (l, v) => titles[l] = v, (l, v) => contents[l] = v);
+            BusinessTranslations.Save(new ResourcesData.PostedForm(form), (l, v) => titles[l] = v, (l, v) => contents[l] = v);
             Assert.Equal("Title", titles["en-US"]);
             Assert.Equal("Titre", titles["fr-FR"]);
             Assert.False(titles.ContainsKey("de-DE"));
             Assert.Equal(new[] { "en-US" }, contents.Keys);
             BusinessTranslations.Save(null, (l, v) => throw new InvalidOperationException());
 
-            var request = new FormRequest(new NameValueCollection { { "n", "12" }, { "b", "True" }, { "d", "2026-01-02" }, { "l", "x" }, { "l", "y" }, { "bad", "z" } });
+            var request = new ResourcesData.PostedForm(new NameValueCollection { { "n", "12" }, { "b", "True" }, { "d", "2026-01-02" }, { "l", "x" }, { "l", "y" }, { "bad", "z" } });
             Assert.Equal(12, BusinessCommon.GetValueFromRequest(request, "n", typeof(int)));
             Assert.Equal(0, BusinessCommon.GetValueFromRequest(request, "bad", typeof(int)));
             Assert.Equal(true, BusinessCommon.GetValueFromRequest(request, "b", typeof(bool)));
@@ -116,21 +116,6 @@ namespace Business.Tests
             BusinessCacheManager.ResetCacheResource(77);
             Assert.Null(mltctrl.CacheManager<string>.GetOnly("CachedPMember_Long_" + member.PMemberId));
             Assert.Null(mltctrl.CacheManager<string>.GetOnly("CachedIdea_77"));
-        }
-
-        /// <summary>A posted form as the web front end's request holds it.</summary>
-        internal class FormRequest : HttpRequestBase
-        {
-            readonly Values values;
-            public FormRequest(NameValueCollection form) { values = new Values(form); }
-            public override UnvalidatedRequestValuesBase Unvalidated => values;
-
-            class Values : UnvalidatedRequestValuesBase
-            {
-                readonly NameValueCollection form;
-                public Values(NameValueCollection form) { this.form = form; }
-                public override NameValueCollection Form => form;
-            }
         }
     }
 }

@@ -39,7 +39,8 @@ namespace Business.Tests
             return new PostedForm(form);
         }
 
-        class PostedForm : HttpRequestBase
+        /// <summary>A posted back-office form, as the web front end hands the request on.</summary>
+        internal class PostedForm : HttpRequestBase
         {
             class Values : UnvalidatedRequestValuesBase
             {
