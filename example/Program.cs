@@ -22,6 +22,8 @@ namespace Example
             SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("example",
                 new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies,
                 SessionStateMode.InProc, false));
+            // The session also holds the API consumer the request came through.
+            Services.Common.Consumer = BusinessConsumer.LoadFromAppName(kernel.CfgVar.API_APPNAME);
 
             var project = BusinessProject.Create(0, "Example portal", ProjectKind.Training, 0);
             var member = BusinessMember.Create("ada." + Guid.NewGuid().ToString("N") + "@example.org", "Ada", "Lovelace", "", "fr-FR", project);

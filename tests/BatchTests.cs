@@ -78,9 +78,7 @@ namespace Business.Tests
             Db.Execute("insert into FEATURE (projectid, code, label, enabled) select @projectId, 'EmailsEnabled', 'EmailsEnabled', true where not exists (select 1 from FEATURE where projectid = @projectId and code = 'EmailsEnabled')", new { projectId });
             Db.Execute("update FEATURE set enabled = true where projectid = @projectId and code = 'EmailsEnabled'", new { projectId });
             mltctrl.CacheManager<string>.Remove("CachedFeatures_" + projectId);
-            var folder = CfgVar.Smtp.SpecifiedPickupDirectory.PickupDirectoryLocation;
-            Directory.CreateDirectory(folder);
-            return folder;
+            return CfgVar.Smtp.SpecifiedPickupDirectory.PickupDirectoryLocation;
         }
 
         /// <summary>
@@ -219,14 +217,15 @@ namespace Business.Tests
         [Fact]
         public void SiteMapGenerateOnAnUnknownDomainFailsAndMailsTheLog()
         {
-            var mails = Directory.GetFiles(MailFolder()).Length;
+            var folder = MailFolder();
+            var mails = Directory.Exists(folder) ? Directory.GetFiles(folder).Length : 0;
 
             var log = Run("TaskSiteMapGenerate", command => log2 => TaskSiteMapGenerate.Execute(log2, Value(command, "domain")), "/domain:" + TestData.Unique("nowhere") + ".test");
 
             Assert.EndsWith("_False.txt", log);
             Assert.Contains("No project is served on", File.ReadAllText(log));
-            var mail = Directory.GetFiles(CfgVar.Smtp.SpecifiedPickupDirectory.PickupDirectoryLocation).Select(x => new FileInfo(x)).OrderBy(x => x.LastWriteTime).Last();
-            Assert.True(Directory.GetFiles(CfgVar.Smtp.SpecifiedPickupDirectory.PickupDirectoryLocation).Length > mails);
+            var mail = Directory.GetFiles(folder).Select(x => new FileInfo(x)).OrderBy(x => x.LastWriteTime).Last();
+            Assert.True(Directory.GetFiles(folder).Length > mails);
             Assert.Contains("Error !!! - Batch - TaskSiteMapGenerate", File.ReadAllText(mail.FullName));
         }
 

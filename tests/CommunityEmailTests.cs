@@ -38,7 +38,7 @@ namespace Business.Tests
             var folder = CfgVar.Smtp.SpecifiedPickupDirectory.PickupDirectoryLocation;
             for (int waited = 0; ; waited += 100)
             {
-                foreach (var file in Directory.GetFiles(folder, "*.eml"))
+                foreach (var file in Directory.Exists(folder) ? Directory.GetFiles(folder, "*.eml") : new string[0])
                 {
                     string text;
                     try { text = File.ReadAllText(file); } catch (IOException) { continue; }
@@ -51,8 +51,7 @@ namespace Business.Tests
             }
         }
 
-        /// <summary>A signed-in member whose project's features are read afresh from the database (Features caches a
-        /// project's list before its switches are created, see the report).</summary>
+        /// <summary>A signed-in member of a project whose "EmailsEnabled" switch is on.</summary>
         internal static EntityPMember SignedIn()
         {
             var member = TestData.SignedIn();

@@ -154,7 +154,7 @@ namespace Business.Tests
             Assert.Contains(ip, BusinessCommon.GetBlacklistedIps(DateTime.Now.AddMinutes(-5)));
             // The warning mail is sent in the background.
             string folder = kernel.CfgVar.Smtp.SpecifiedPickupDirectory.PickupDirectoryLocation;
-            for (int i = 0; i < 50 && !Directory.GetFiles(folder, "*.eml").Any(x => File.ReadAllText(x).Contains("IP Blocked " + ip)); i++)
+            for (int i = 0; i < 50 && !(Directory.Exists(folder) && Directory.GetFiles(folder, "*.eml").Any(x => File.ReadAllText(x).Contains("IP Blocked " + ip))); i++)
             {
                 Thread.Sleep(100);
             }

@@ -83,8 +83,7 @@ namespace Business.Tests
             mltctrl.CacheManager<object>.Remove("CachedFeatures_" + member.ProjectId);
             BusinessEmail.Create(member.ProjectId, "Signature", "Please sign", "Hello %1 / %2 / %5", "SESSION_SIGNATURE_LINK", "");
             string folder = CfgVar.Smtp.SpecifiedPickupDirectory.PickupDirectoryLocation;
-            Directory.CreateDirectory(folder);
-            var before = Directory.GetFiles(folder).Length;
+            var before = Directory.Exists(folder) ? Directory.GetFiles(folder).Length : 0;
 
             Assert.True(BusinessSignature.SendSigntureLinksToSessionParticipants(new SendSessionSignatureLinkDto
             {

@@ -53,9 +53,5 @@ namespace Services
         internal static string Get(string kind, string field, string lng, int id) =>
             Db.First<string>("select value from ObjectLng where kind = @kind and object_id = @id and field = @field and lng = @lng",
                 new { kind, id, field, lng });
-
-        internal static int? FindId(string kind, string field, string lng, string value) =>
-            Db.First<int?>("select object_id from ObjectLng where kind = @kind and field = @field and lng = @lng and value = @value",
-                new { kind, field, lng, value });
     }
 }

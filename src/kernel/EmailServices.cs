@@ -54,6 +54,7 @@ namespace kernel
                     {
                         client.DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory;
                         client.PickupDirectoryLocation = smtp.SpecifiedPickupDirectory.PickupDirectoryLocation;
+                        System.IO.Directory.CreateDirectory(client.PickupDirectoryLocation);
                     }
                     if (!string.IsNullOrEmpty(email.SmtpHost))
                     {

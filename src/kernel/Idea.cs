@@ -123,7 +123,7 @@ namespace kernel
 
         public DataSet GetDestination()
         {
-            return KernelData.DataSet("select d.list_id, l.title from IdeaList d join List l on l.list_id = d.list_id where d.idea_id = @IdeaId", new { IdeaId });
+            return Services.DataSetQuery.Fill("select d.list_id, l.title from IdeaList d join List l on l.list_id = d.list_id where d.idea_id = @IdeaId", new { IdeaId });
         }
 
         public void AddDestination(int listId)
@@ -145,7 +145,7 @@ namespace kernel
 
         public DataSet GetCategories()
         {
-            return KernelData.DataSet("select t.tag_id, t.label from IdeaCategory c join Tag t on t.tag_id = c.tag_id where c.idea_id = @IdeaId order by t.label", new { IdeaId });
+            return Services.DataSetQuery.Fill("select t.tag_id, t.label from IdeaCategory c join Tag t on t.tag_id = c.tag_id where c.idea_id = @IdeaId order by t.label", new { IdeaId });
         }
 
         public void AddCategory(int categoryId)
@@ -160,7 +160,7 @@ namespace kernel
 
         public DataSet GetCompetencies()
         {
-            return KernelData.DataSet("select c.competencies_id, c.label from IdeaCompetencies ic join Competencies c on c.competencies_id = ic.competencies_id "
+            return Services.DataSetQuery.Fill("select c.competencies_id, c.label from IdeaCompetencies ic join Competencies c on c.competencies_id = ic.competencies_id "
                 + "where ic.idea_id = @IdeaId order by c.label", new { IdeaId });
         }
 
@@ -228,7 +228,7 @@ namespace kernel
 
         DataSet GetTagsOfType(int type)
         {
-            return KernelData.DataSet("select t.tag_id, t.label from IdeaTag it join Tag t on t.tag_id = it.tag_id where it.idea_id = @IdeaId and t.type = @type order by t.label",
+            return Services.DataSetQuery.Fill("select t.tag_id, t.label from IdeaTag it join Tag t on t.tag_id = it.tag_id where it.idea_id = @IdeaId and t.type = @type order by t.label",
                 new { IdeaId, type });
         }
 

@@ -70,7 +70,7 @@ namespace kernel
 
         public DataSet GetDestination()
         {
-            return KernelData.DataSet("select d.list_id, l.title from MessageList d join List l on l.list_id = d.list_id where d.message_id = @MessageId", new { MessageId });
+            return Services.DataSetQuery.Fill("select d.list_id, l.title from MessageList d join List l on l.list_id = d.list_id where d.message_id = @MessageId", new { MessageId });
         }
 
         public void AddDestination(int listId)

@@ -10,7 +10,7 @@ namespace kernel
         /// <summary>The members holding the competency (table "result": pm_id, competencies_id).</summary>
         public static DataSet PMCompetenciesById(int competenciesId)
         {
-            return KernelData.DataSet("select pm_id, competencies_id from PMCompetencies where competencies_id = @competenciesId", new { competenciesId });
+            return Services.DataSetQuery.Fill("select pm_id, competencies_id from PMCompetencies where competencies_id = @competenciesId", new { competenciesId });
         }
     }
 }

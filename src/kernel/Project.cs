@@ -46,7 +46,7 @@ namespace kernel
         public DataSet AddTag(string label, bool isSystem)
         {
             int tagId = Tag.GetOrCreate(ProjectId, label, isSystem ? 2 : 0);
-            return KernelData.DataSet("select @tagId as tag_id", new { tagId });
+            return Services.DataSetQuery.Fill("select @tagId as tag_id", new { tagId });
         }
 
         /// <summary>Ideas matching the keywords in the project's search index, best first (column idea_id).</summary>
@@ -54,10 +54,10 @@ namespace kernel
         {
             if (string.IsNullOrEmpty(LuceneIndexPath))
             {
-                return KernelData.FromIds(new int[0]).Tables["result"];
+                return Services.ServicesProject.IdsToDataSet(new int[0]).Tables["result"];
             }
             var ids = ServicesLucenesearcher.Search(keywords, LuceneIndexPath).Select(x => int.TryParse(x, out var id) ? id : 0).Where(x => x > 0);
-            return KernelData.FromIds(ids).Tables["result"];
+            return Services.ServicesProject.IdsToDataSet(ids).Tables["result"];
         }
 
         /// <summary>Ideas of the project for a visitor, filtered as the search form asks (table "result", column idea_id).</summary>
@@ -84,7 +84,7 @@ namespace kernel
             {
                 sorted = ServicesProject.SortFoundIdeas(string.Join(",", ids), sort, ProjectId);
             }
-            return KernelData.FromIds(sorted);
+            return Services.ServicesProject.IdsToDataSet(sorted);
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace kernel
                     + "and (@key = '' or exists (select 1 from IdeaExtProp e where e.idea_id = i.idea_id and e.ep_key = @key and e.ep_value = 'true')) "
                     + "order by array_position(@ids, i.idea_id)", new { ids, ignoreUnpublished, key = extPropPublish ?? string.Empty }).ToArray();
             }
-            return KernelData.FromIds(ids);
+            return Services.ServicesProject.IdsToDataSet(ids);
         }
     }
 }

@@ -16,7 +16,7 @@ namespace kernel
         /// <summary>The member, project and consumer of a valid (still valid) API key (table "result"); null when no key matches.</summary>
         public static DataSet GetAuthInfo(string key)
         {
-            var ds = KernelData.DataSet("select member_id, project_id, consumer_id from APIAuth where upper(auth_key) = @key and valid = 1", new { key });
+            var ds = Services.DataSetQuery.Fill("select member_id, project_id, consumer_id from APIAuth where upper(auth_key) = @key and valid = 1", new { key });
             return ds.Tables[0].Rows.Count > 0 ? ds : null;
         }
 

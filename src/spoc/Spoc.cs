@@ -101,7 +101,7 @@ namespace spoc
         /// </summary>
         public DataSet GetPMStats(int projectMemberId, int sessionId)
         {
-            return KernelData.DataSet("select s.section_id, b.bean_id, coalesce(st.status, '') as status, st.score from SpocSection s "
+            return Services.DataSetQuery.Fill("select s.section_id, b.bean_id, coalesce(st.status, '') as status, st.score from SpocSection s "
                 + "join SpocBean b on b.section_id = s.section_id "
                 + "left join SpocBeanStatus st on st.bean_id = b.bean_id and st.pm_id = @projectMemberId and st.session_id = @sessionId "
                 + "where s.spoc_id = @IdeaId order by s.position, b.position, b.bean_id", new { projectMemberId, sessionId, IdeaId });
