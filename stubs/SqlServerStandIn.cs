@@ -14,6 +14,11 @@ namespace SqlServerStandIn
         public static string Rewrite(string sql)
         {
             string s = sql.Trim();
+            // BEGIN TRY / BEGIN TRANSACTION n / statements / COMMIT TRANSACTION n / END TRY / BEGIN CATCH ... END CATCH:
+            // the statements, each ended with ';', make one command, which PostgreSQL runs as one transaction
+            var script = Script.Match(s);
+            if (script.Success)
+                return string.Join("\n", Statements(script.Groups[1].Value).Select(x => Rewrite(x) + ";"));
             // exec [dbo.]Name @A = v, ...  ->  select * from dbo.Name(a => v, ...); positional arguments stay positional
             var exec = Regex.Match(s, @"^(?:exec(?:ute)?\s+)?((?:\[?dbo\]?\.)?\[?\w+\]?)(\s+(?:@\w+\s*=\s*)?\S.*)?$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             bool isExec = Regex.IsMatch(s, @"^exec(ute)?\s", RegexOptions.IgnoreCase)
@@ -41,6 +46,25 @@ namespace SqlServerStandIn
             return s;
         }
 
+        static readonly Regex Script = new Regex(@"^BEGIN\s+TRY\s+BEGIN\s+TRAN(?:SACTION)?\b[ \t\w]*(.*?)COMMIT\s+TRAN(?:SACTION)?\b[ \t\w]*\s+END\s+TRY\s+BEGIN\s+CATCH\b(.*)\bEND\s+CATCH$",
+            RegexOptions.IgnoreCase | RegexOptions.Singleline);
+
+        /// <summary>The statements of a script's lines: a line that starts with a statement's verb starts one, but for the
+        /// SELECT that gives an "INSERT INTO T(...)" its rows.</summary>
+        static System.Collections.Generic.List<string> Statements(string body)
+        {
+            var list = new System.Collections.Generic.List<string>();
+            foreach (var line in body.Split('\n').Select(x => x.Trim()).Where(x => x.Length > 0))
+            {
+                if (list.Count > 0 && (!Regex.IsMatch(line, @"^(DELETE|INSERT|UPDATE|SELECT)\b", RegexOptions.IgnoreCase)
+                    || Regex.IsMatch(list[list.Count - 1], @"^INSERT\s+INTO\s+[\w.]+\s*(\([^)]*\))?$", RegexOptions.IgnoreCase)))
+                    list[list.Count - 1] += " " + line;
+                else
+                    list.Add(line);
+            }
+            return list;
+        }
+
         static string[] SplitArgs(string args)
         {
             if (string.IsNullOrWhiteSpace(args)) return new string[0];
@@ -64,7 +88,20 @@ namespace SqlServerStandIn
             return new NpgsqlCommand(Rewrite(sql), connection);
         }
 
-        public static DataSet ExecuteDataSet(string connectionString, string sql)
+        /// <summary>Runs a call, raising its database errors as SQL Server does (HResult of a SqlException).</summary>
+        static T Run<T>(Func<T> call)
+        {
+            try
+            {
+                return call();
+            }
+            catch (NpgsqlException e)
+            {
+                throw new SqlServerException(e);
+            }
+        }
+
+        public static DataSet ExecuteDataSet(string connectionString, string sql) => Run(() =>
         {
             using (var connection = new NpgsqlConnection(connectionString))
             using (var adapter = new NpgsqlDataAdapter(Command(connection, sql)))
@@ -73,20 +110,42 @@ namespace SqlServerStandIn
                 adapter.Fill(ds);
                 return ds;
             }
-        }
+        });
 
-        public static object ExecuteScalar(string connectionString, string sql)
+        /// <summary>The first value the query gives; for a transaction script whose statements fail, the value the CATCH
+        /// block selects once the transaction is rolled back.</summary>
+        public static object ExecuteScalar(string connectionString, string sql) => Run(() =>
         {
             using (var connection = new NpgsqlConnection(connectionString))
             using (var command = Command(connection, sql))
-                return command.ExecuteScalar();
-        }
+            {
+                var script = Script.Match(sql.Trim());
+                try
+                {
+                    return command.ExecuteScalar();
+                }
+                catch (PostgresException) when (script.Success)
+                {
+                    var value = Regex.Match(script.Groups[2].Value, @"\bSELECT\s+(-?\d+)", RegexOptions.IgnoreCase);
+                    return value.Success ? (object)int.Parse(value.Groups[1].Value) : null;
+                }
+            }
+        });
 
-        public static int ExecuteNonQuery(string connectionString, string sql)
+        public static int ExecuteNonQuery(string connectionString, string sql) => Run(() =>
         {
             using (var connection = new NpgsqlConnection(connectionString))
             using (var command = Command(connection, sql))
                 return command.ExecuteNonQuery();
+        });
+    }
+
+    /// <summary>A database error as SQL Server's client raises it: its HResult is that of a SqlException.</summary>
+    public sealed class SqlServerException : System.Data.Common.DbException
+    {
+        public SqlServerException(NpgsqlException inner) : base(inner.Message, inner)
+        {
+            HResult = -2146232060;
         }
     }
 }

@@ -413,18 +413,23 @@ namespace Business.Tests
             Assert.Equal("", Queued(tomorrow));
         }
 
-        [Fact(Skip = "BusinessList.BulkProjectMemberList sends a T-SQL BEGIN TRY/BEGIN TRANSACTION name/END CATCH script that the SQL Server stand-in does not rewrite yet")]
+        [Fact]
         public void DynamicalDestinationRegeneratesTheMembersOfDynamicalLists()
         {
             Portal();
             var portal = WithDomain(TestData.Project(ProjectKind.Share));
             var member = TestData.Member(portal);
+            var other = TestData.Member(portal);
             var listId = Db.Scalar<int>("insert into List (project_id, title, is_dynamic, sql_request) values (@ProjectId, 'everyone', 1, @sql) returning list_id",
                 new { portal.ProjectId, sql = "select pm_id from ProjectMember where project_id = " + portal.ProjectId });
 
             AssertSucceeded(Run("TaskDynamicalDestination", TaskDynamicalDestination.Execute));
+            Assert.Equal(new[] { member.PMemberId, other.PMemberId }, Db.Query<int>("select pm_id from PMList where list_id = @listId order by pm_id", new { listId }));
 
-            Assert.Equal(new[] { member.PMemberId }, Db.Query<int>("select pm_id from PMList where list_id = @listId", new { listId }));
+            // Once the query no longer matches a member, the next run removes it.
+            Db.Execute("update List set sql_request = @sql where list_id = @listId", new { listId, sql = "select pm_id from ProjectMember where pm_id = " + other.PMemberId });
+            AssertSucceeded(Run("TaskDynamicalDestination", TaskDynamicalDestination.Execute));
+            Assert.Equal(new[] { other.PMemberId }, Db.Query<int>("select pm_id from PMList where list_id = @listId", new { listId }));
         }
 
         [Fact]

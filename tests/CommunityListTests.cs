@@ -113,7 +113,7 @@ namespace Business.Tests
             Assert.False(BusinessList.BulkProjectMemberList(list.ListId, new List<int>()));
         }
 
-        [Fact(Skip = "The member-list update is a T-SQL batch (BEGIN TRY/TRANSACTION) that the SQL Server stand-in does not rewrite yet; see the report.")]
+        [Fact]
         public void DynamicListRegeneratesItsMembers()
         {
             var admin = TestData.SignedIn();
@@ -127,6 +127,15 @@ namespace Business.Tests
             Assert.Equal(new[] { admin.PMemberId, other.PMemberId }, BusinessList.GetProjectMembers(list.ListId).Select(m => m.PMemberId).OrderBy(x => x));
             Assert.True(BusinessList.BulkProjectMemberList(list.ListId, new List<int> { other.PMemberId }));
             Assert.Equal(new[] { other.PMemberId }, BusinessList.GetProjectMembers(list.ListId).Select(m => m.PMemberId));
+
+            // A statement that fails (no member 0) rolls the whole update back: false, the members stay.
+            Assert.False(BusinessList.BulkProjectMemberList(list.ListId, new List<int> { admin.PMemberId, 0 }));
+            Assert.Equal(new[] { other.PMemberId }, BusinessList.GetProjectMembers(list.ListId).Select(m => m.PMemberId));
+            // A stored query that fails raises its database error as SQL Server does, which BusinessElmah logs.
+            list.SqlRequest = "SELECT PM_ID FROM PROJECTMEMBER WHERE NO_SUCH_COLUMN = " + list.ListId;
+            BusinessList.Save(list);
+            BusinessElmah.Log(Assert.ThrowsAny<System.Exception>(() => BusinessList.GenerateDynamicalProjectMembers(list.ListId)));
+            Assert.Equal(1, Db.Scalar<int>("select count(*) from ELMAH_Error where message like '%no_such_column%'"));
         }
     }
 }
