@@ -353,7 +353,8 @@ create table if not exists MemberBadge (
     member_id int not null,
     badge_id int not null,
     badge_scale_id int,
-    cdate timestamp not null default now()
+    cdate timestamp not null default now(),
+    unique (member_id, badge_id, badge_scale_id)
 );
 
 create table if not exists NewsLetter (
@@ -742,7 +743,8 @@ create table if not exists MemberExperiencePoint (
     consumer_id int not null default 1,
     experience_point_id int not null,
     object_id int,
-    cdate timestamp not null default now()
+    cdate timestamp not null default now(),
+    unique (member_id, project_id, experience_point_id, object_id)
 );
 
 create table if not exists TraceLog (

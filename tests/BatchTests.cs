@@ -82,8 +82,8 @@ namespace Business.Tests
         }
 
         /// <summary>
-        /// Points every project with a domain at the site for the time of a run (the warm-up requests each one, as on a
-        /// running platform), then gives them back their addresses.
+        /// Points every project with a domain at the site, which is given the warm-up's pages, for the time of a run (the warm-up
+        /// requests each one, as on a running platform), then gives them back their addresses.
         /// </summary>
         sealed class ServedPortals : IDisposable
         {
@@ -91,6 +91,11 @@ namespace Business.Tests
 
             public ServedPortals(WebSiteStandIn site)
             {
+                foreach (var page in ("Presentation/Authenticate/WarmUp dashboard article/list presentation/search profile presentation/profil BackOffice/Dashboard/_Index " +
+                    "BackOffice/Reports/_CustomIndex BackOffice/NewsLetters/_Index BackOffice/badges/_Index BackOffice/ProjectMembers/_Index BackOffice/ProjectMembers/_Edit/1 " +
+                    "BackOffice/ProjectMembers/_Edit/2 BackOffice/Destination/_Index BackOffice/DynamicalDestination/_Index BackOffice/Profils/_Index BackOffice/modalities/_Index " +
+                    "BackOffice/keywords/_Index BackOffice/dynamicalExternalProperties/_Index backoffice/Resource/Edit BackOffice/Roles/_Index BackOffice/Articles/_Index login").Split(' '))
+                    site.Files["/" + page] = new byte[0];
                 Db.Execute("update Project set url = @Url where domain is not null", new { site.Url });
             }
 

@@ -331,7 +331,9 @@ namespace Business.Tests
             }, null));
             Assert.Contains("[" + project.Url + "/login/]", Sent(email, "MEMBER_CREATED"));
             int pmId = BusinessProjectMember.GetProjectMemberId(project.ProjectId, BusinessMember.GetByEmail(email).MemberId);
-            Assert.Contains("[" + BusinessProjectMember.GetExtProp(pmId, "SYS_AccountValidationDigit") + "]", Sent(email, "ACTIVATE_ACCOUNT_BY_DIGIT"));
+            var activation = Sent(email, "ACTIVATE_ACCOUNT_BY_DIGIT");
+            Assert.Contains("[" + BusinessProjectMember.GetExtProp(pmId, "SYS_AccountValidationDigit") + "]", activation);
+            Assert.Contains("S-ACTIVATE_ACCOUNT_BY_DIGIT [Dupont Jean]", activation);
 
             // A cancellation request is confirmed to its caller and told to the session's author.
             var admin = SignedIn();

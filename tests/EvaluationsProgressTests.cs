@@ -26,6 +26,18 @@ namespace Business.Tests
             return member;
         }
 
+        /// <summary>Ten traces of the verb on five ideas (each twice) in a burst, as from concurrent requests (each trace is handled on its
+        /// own task), with badges and experience points on; waits until they are handled.</summary>
+        static void Burst(EntityPMember member, string verb)
+        {
+            CommunityEmailTests.On(member.ProjectId, "BadgesEnabled", "ExperiencesEnabled");
+            for (var i = 0; i < 10; i++)
+                new TraceLogManager(verb, "idea", i % 5, null);
+            for (var i = 0; i < 50 && Db.Scalar<int>("select count(*)::int from TraceLog where pm_id = @PMemberId and verb = @verb", new { member.PMemberId, verb }) < 10; i++)
+                System.Threading.Thread.Sleep(100);
+            System.Threading.Thread.Sleep(1000);
+        }
+
         [Fact]
         public void HomeworkIsHandedInWithItsAttachmentAndCorrected()
         {
@@ -101,10 +113,11 @@ namespace Business.Tests
             Assert.Equal("reads a lot", BusinessBadge.GetTranslatedDescription(badge.BadgeId, "en"));
             Assert.Equal("Bookworm", BusinessBadge.Get(badge.BadgeId, "en").Label);
 
-            // Five views win the bronze level, whose popup waits until it is viewed.
-            for (var i = 0; i < 5; i++)
-                ServicesTracelog.Send(member.MemberId, Services.Common.Consumer.ConsumerId, member.ProjectId, "viewed", "idea", i, "", "");
-            ServicesTracelog.UpdateBadges("viewed", "idea", 4, member.ProjectId, member.PMemberId, member.MemberId, Services.Common.Consumer.ConsumerId);
+            // Views of five ideas in a burst win the bronze level once, whose popup waits until it is viewed; views in another project don't count.
+            for (var i = 0; i < 20; i++)
+                ServicesTracelog.Send(member.MemberId, Services.Common.Consumer.ConsumerId, 1, "viewed", "idea", 100 + i, "", "");
+            Burst(member, "viewed");
+            Assert.Single(ServicesPMember.GetBadges(member.MemberId));
             var won = BusinessBadge.CheckPopupToDisplay(member.PMemberId);
             Assert.Equal(badge.BadgeId, won.BadgeId);
             var gauge = BusinessBadge.GetGaugeMeter(won, BusinessBadge.Get(badge.BadgeId));
@@ -203,11 +216,9 @@ namespace Business.Tests
             Assert.Equal("Skimming", BusinessExperiencePoint.GetTranslatedLabel(stored.ExperiencePointId, "en"));
             Assert.Equal("fast", BusinessExperiencePoint.GetTranslatedDescription(stored.ExperiencePointId, "en"));
 
-            var consumerId = Services.Common.Consumer.ConsumerId;
-            ServicesTracelog.UpdateExperiencePoint(consumerId, "skimmed", "idea", member.MemberId, member.ProjectId, 1);
-            ServicesTracelog.UpdateExperiencePoint(consumerId, "skimmed", "idea", member.MemberId, member.ProjectId, 2);
-            Assert.Equal(20, BusinessExperiencePoint.GetTotalPoints(member.MemberId));
-            Assert.Equal(2, BusinessExperiencePoint.GetAllByProjectMember(member.PMemberId).Count);
+            Burst(member, "skimmed");
+            Assert.Equal(50, BusinessExperiencePoint.GetTotalPoints(member.MemberId));
+            Assert.Equal(5, BusinessExperiencePoint.GetAllByProjectMember(member.PMemberId).Count);
             Assert.Empty(BusinessExperiencePoint.GetAllByProjectMember(0));
             Services.Common.Consumer = null;
             Assert.Equal(0, BusinessExperiencePoint.GetTotalPoints(member.MemberId));

@@ -341,7 +341,7 @@ namespace Business.Tests
                 TestData.Project(ProjectKind.Portal);
             var portal = BusinessProject.GetAll().First(x => x.Kind == ProjectKind.Portal).ProjectId;
             if (ServicesEmail.Get(portal, "MEMBER_EVALUATION_EMAIL", CfgVar.DEFAULT_CULTURE) == null)
-                ServicesEmail.Create(portal, "evaluation", "Your opinion", "Please answer the evaluation", "MEMBER_EVALUATION_EMAIL", "");
+                ServicesEmail.Create(portal, "evaluation", "Your opinion", "Please answer the evaluation [%2]", "MEMBER_EVALUATION_EMAIL", "");
             var enabled = Db.First<bool?>("select enabled from FEATURE where projectid = @portal and code = 'EmailsEnabled'", new { portal });
             Db.Execute("insert into FEATURE (projectid, code, label, enabled) select @portal, 'EmailsEnabled', 'EmailsEnabled', true " +
                 "where not exists (select 1 from FEATURE where projectid = @portal and code = 'EmailsEnabled')", new { portal });
@@ -377,6 +377,7 @@ namespace Business.Tests
                 RequestContext.Open();
                 // Once: the immediate evaluation; the delayed one waits 30 days after the session.
                 Assert.Equal(1, Mails());
+                Assert.Contains(CfgVar.DOMAIN + "presentation/evaluation/index?id=" + links.Single(l => l.DelayDay == null).Id + "]", CommunityEmailTests.Mail(member.Email, 0));
                 Assert.NotNull(BusinessEvaluationEmails.EvaluationGetEmailByEvaluationInResourceIdAndProjectMemberId(links.Single(l => l.DelayDay == null).Id, member.PMemberId));
                 Assert.Null(BusinessEvaluationEmails.EvaluationGetEmailByEvaluationInResourceIdAndProjectMemberId(links.Single(l => l.DelayDay != null).Id, member.PMemberId));
             }

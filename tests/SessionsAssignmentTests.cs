@@ -100,6 +100,7 @@ namespace Business.Tests
 
             var row = BusinessOrganizationReport.LoadReportOrganization(organization.OrganizationId).Single();
             Assert.Equal(member.PMemberId, row.ProjectMemberId);
+            Assert.Equal("Ada Lovelace", row.FullName);
             Assert.Equal(scorm.IdeaId, row.ModuleId);
             Assert.Equal(scorm.Title, row.Module);
             Assert.Equal(organization.Label, row.OrganizationName);

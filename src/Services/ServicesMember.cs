@@ -12,6 +12,7 @@ namespace Services
         internal const string Columns = "m.member_id, m.email, m.email as email_calcultated, m.fname as first_name, m.lname as last_name, m.culture, m.country, m.gender, m.is_external, m.api_consumer_ext_id";
 
         internal const string PMemberColumns = "pm.pm_id as p_member_id, pm.member_id, pm.project_id, m.email, m.fname as first_name, m.lname as last_name, " +
+            "trim(coalesce(m.fname, '') || ' ' || coalesce(m.lname, '')) as full_name, trim(coalesce(m.lname, '') || ' ' || coalesce(m.fname, '')) as reverted_full_name, " +
             "coalesce(pm.culture, m.culture) as culture, (pm.disabled <> 0) as is_disabled, (pm.ishidden <> 0) as is_hidden, (pm.isowner <> 0) as is_owner";
 
         public static EntityMember Get(int memberId, bool cached = false) =>

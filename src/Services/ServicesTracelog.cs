@@ -38,22 +38,20 @@ namespace Services
                 new { projectId, verb, objectType, objectId });
 
         /// <summary>
-        /// For each badge of the verb and object type, gives the member the level (BadgeScale) that the number of such traces reaches;
-        /// a newly won level is added to the project member's "NewBadge" property for display.
+        /// For each badge of the verb and object type, gives the member, once, the level (BadgeScale) that the number of objects so
+        /// traced in the project (this one and the others, each counted once) reaches; a newly won level is added to the project
+        /// member's "NewBadge" property for display.
         /// </summary>
         public static void UpdateBadges(string verb, string objectType, int objectId, int projectId, int projectMemberId, int memberId, int consumerId)
         {
-            var count = Db.Scalar<int>("select count(*)::int from TraceLog where member_id = @memberId and verb = @verb and object = @objectType",
-                new { memberId, verb, objectType });
-            var won = Db.Query<BadgeLevel>("select b.badge_id, s.badge_scale_id from Badge b join BadgeScale s on s.badge_id = b.badge_id " +
+            var won = Db.Query<int>("insert into MemberBadge (member_id, badge_id, badge_scale_id) select @memberId, b.badge_id, s.badge_scale_id " +
+                "from (select 1 + count(distinct object_id) filter (where object_id <> @objectId) as n from TraceLog where member_id = @memberId " +
+                "and project_id = @projectId and verb = @verb and object = @objectType) c cross join Badge b join BadgeScale s on s.badge_id = b.badge_id " +
                 "where b.verb = @verb and b.object_type = @objectType and (b.consumer_id is null or b.consumer_id = @consumerId) " +
-                "and @count >= s.scale_value_min and (s.scale_value_max is null or @count <= s.scale_value_max) " +
-                "and not exists (select 1 from MemberBadge mb where mb.member_id = @memberId and mb.badge_id = b.badge_id and mb.badge_scale_id = s.badge_scale_id)",
-                new { verb, objectType, consumerId, count, memberId });
-            foreach (var level in won)
+                "and c.n >= s.scale_value_min and (s.scale_value_max is null or c.n <= s.scale_value_max) on conflict do nothing returning member_badge_id",
+                new { verb, objectType, objectId, projectId, consumerId, memberId });
+            foreach (var memberBadgeId in won)
             {
-                var memberBadgeId = Db.Scalar<int>("insert into MemberBadge (member_id, badge_id, badge_scale_id) values (@memberId, @BadgeId, @BadgeScaleId) returning member_badge_id",
-                    new { memberId, level.BadgeId, level.BadgeScaleId });
                 var shown = ServicesPMember.GetExtProp("NewBadge", projectMemberId);
                 ServicesPMember.SetExtProp("NewBadge", string.IsNullOrEmpty(shown) ? memberBadgeId.ToString() : shown + "," + memberBadgeId, projectMemberId);
             }
@@ -63,14 +61,7 @@ namespace Services
         public static void UpdateExperiencePoint(int consumerId, string verb, string objectType, int memberId, int projectId, int objectId) =>
             Db.Execute("insert into MemberExperiencePoint (member_id, project_id, consumer_id, experience_point_id, object_id) " +
                 "select @memberId, @projectId, @consumerId, e.experience_point_id, @objectId from ExperiencePoint e where e.verb = @verb and e.object_type = @objectType " +
-                "and (e.consumer_id is null or e.consumer_id = @consumerId) and not exists (select 1 from MemberExperiencePoint x where x.member_id = @memberId " +
-                "and x.project_id = @projectId and x.experience_point_id = e.experience_point_id and x.object_id = @objectId)",
+                "and (e.consumer_id is null or e.consumer_id = @consumerId) on conflict do nothing",
                 new { consumerId, verb, objectType, memberId, projectId, objectId });
-
-        class BadgeLevel
-        {
-            public int BadgeId { get; set; }
-            public int BadgeScaleId { get; set; }
-        }
     }
 }

@@ -1,5 +1,5 @@
 // Stands in for the platform's web site (the pages the warm-up requests) and for outside image hosts: an HttpListener
-// on 127.0.0.1 that answers every page with 200 and serves the files it is given; it records the requests it got.
+// on 127.0.0.1 that serves the files it is given and answers 404 for any other path; it records the requests it got.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -62,7 +62,7 @@ namespace Stubs.WebSite
                     bytes = Encoding.UTF8.GetBytes("<html><body>" + WebUtility.HtmlEncode(context.Request.Url.AbsolutePath) + "</body></html>");
                     context.Response.ContentType = "text/html; charset=utf-8";
                 }
-                context.Response.StatusCode = 200;
+                context.Response.StatusCode = file != null ? 200 : 404;
                 context.Response.ContentLength64 = bytes.Length;
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();

@@ -73,7 +73,7 @@ namespace Business.Batch.Tasks
                             }
                         }
                         var title = session != null ? session.Title : BusinessResource.Get(evaluation.IdeaId.Value, true)?.Title;
-                        var link = CfgVar.DOMAIN + "/presentation/evaluation/index?id=" + evaluation.Id;
+                        var link = CfgVar.DOMAIN + "presentation/evaluation/index?id=" + evaluation.Id;
                         if (BusinessEmail.SendEvaluationEmail(projectMemberId, (title ?? string.Empty).Replace(";", ",") + ";" + link))
                         {
                             BusinessEvaluationEmails.Save(new EntityEvaluationEmails { EvaluationInResourceId = evaluation.Id, ProjectMemberId = projectMemberId });
