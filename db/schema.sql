@@ -397,6 +397,7 @@ create table if not exists Media (
 create table if not exists IframePackage (
     id serial primary key,
     name varchar(255),
+    code varchar(255),
     path_directory varchar(1000),
     author_id int,
     deleted boolean not null default false,

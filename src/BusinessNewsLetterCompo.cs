@@ -58,7 +58,7 @@ namespace Business
         string nlCompoType3ToCreate = string.Empty;
 
         int idNL = 0;
-        int.TryParse(editor.Id?.Value, out idNL);
+        if (!int.TryParse(editor.Id?.Value, out idNL)) idNL = editor.NewsLetter?.NewsLetterId ?? 0;
 
         if (!string.IsNullOrEmpty(editor.TypeComponent1?.Value?.Trim()))
         {

@@ -2149,7 +2149,7 @@ namespace Business
             }
 
             IEnumerable<string> currentPortalResourceExtIdMatchingSharedResourceThemes = Common.ExecuteDataSet(string.Format("exec GetMatchingCategory {0}, {1}", learnResource.ProjectId, shareResource.ProjectId))?.Tables[0].AsEnumerable().Select(x => x.Field<string>("ext_id"));
-            if (currentPortalResourceExtIdMatchingSharedResourceThemes != null)
+            if (currentPortalResourceExtIdMatchingSharedResourceThemes != null && currentPortalResourceExtIdMatchingSharedResourceThemes.Any())
             {
                 var currentPortalResourceThemesMatchingSharedResourceThemes = string.Join(",", currentPortalResourceExtIdMatchingSharedResourceThemes.ToList().Select(x => string.Format("'{0}'", x?.Replace("'", "''"))));
                 var readOnlyMatchingThemesinPortalResource = Common.ExecuteDataSet(string.Format("select tag_id from Tag where project_id = {0} and ext_id in ({1}) ", learnResource.ProjectId, currentPortalResourceThemesMatchingSharedResourceThemes)).Tables[0].AsEnumerable().Select(x => x.Field<int>("tag_id"));

@@ -84,6 +84,17 @@ namespace Business.Tests
         internal static EntityEmail Template(int projectId, string extId) =>
             BusinessEmail.Create(projectId, extId, "S-" + extId + " [%1]", "B-" + extId + " [%2]", extId, "");
 
+        /// <summary>A document recorded as an upload records it, its file written where the store keeps it.</summary>
+        static Document StoredDocument(int projectId, int senderId, string name)
+        {
+            var doc = new Document();
+            doc.Create(projectId, senderId, name, 3);
+            var path = (doc.StorageLocation + doc.StorageFileName).Replace('\\', '/');
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, "pdf");
+            return doc;
+        }
+
         [Fact]
         public void EmailTemplateSaveTranslateExistDelete()
         {
@@ -249,22 +260,17 @@ namespace Business.Tests
             BusinessEmail.SendEmailTemplate(template, other, null);
             Assert.Contains("Plan body " + other.Email, Mail(other.Email, 10000, "Plan for Grace"));
 
-            // The administrative documents go with the stored template when no XML file is given.
-            var doc = new Document();
-            doc.Create(projectId, admin.PMemberId, "convocation.pdf", 3);
+            // The administrative documents go with the stored template when no XML file is given, their file attached.
+            var doc = StoredDocument(projectId, admin.PMemberId, "convocation.pdf");
             var convention = Addr("cv");
             BusinessEmail.SendConvention(new EntityEmailDocument { DocumentId = doc.DocumentId, MailTo = convention, TraineeName = "Eve" });
-            Assert.Contains("[Eve]", Sent(convention, "MEMBER_CONVENTION"));
+            Assert.Matches(@"\[Eve\][\s\S]*filename=convocation.pdf", Sent(convention, "MEMBER_CONVENTION"));
             var convocation = Addr("c");
             BusinessEmail.SendConvocation(new EntityEmailDocument { DocumentId = doc.DocumentId, MailTo = convocation, TraineeName = "Trainee", Culture = "fr-FR" });
-            Assert.Contains("[Trainee]", Sent(convocation, "MEMBER_CONVOCATION"));
+            Assert.Matches(@"\[Trainee\][\s\S]*filename=convocation.pdf", Sent(convocation, "MEMBER_CONVOCATION"));
             // A template with %NOMSTAGAIRE is filled by name; a copy for the administration is attached as "copie_" + the file's name.
             BusinessEmail.Create(projectId, "att", "Attendance of %NOMSTAGAIRE", "Sheet of %NOMSTAGAIRE for %NOMFORMATION", "MEMBER_ATTENDANCE", "");
-            var sheet = new Document();
-            sheet.Create(projectId, admin.PMemberId, "sheet.pdf", 3);
-            var stored = (sheet.StorageLocation + sheet.StorageFileName.Substring(0, sheet.StorageFileName.LastIndexOf('.')) + "." + sheet.Extension).Replace('\\', '/');
-            Directory.CreateDirectory(Path.GetDirectoryName(stored));
-            File.WriteAllText(stored, "pdf");
+            var sheet = StoredDocument(projectId, admin.PMemberId, "sheet.pdf");
             var attendance = Addr("att");
             BusinessEmail.SendEmailAttendance(new EntityEmailDocument { DocumentId = sheet.DocumentId, MailTo = attendance, TraineeName = "Paul", TrainingName = "Safety", ToAdmin = true });
             var sent = Mail(attendance, 10000, "Attendance of Paul");
@@ -297,12 +303,15 @@ namespace Business.Tests
             On(projectId, "MailCommentEnabled");
             var resource = ServicesIdea.Create(projectId, admin.PMemberId, "Commented resource");
             var commentId = ServicesIdea.AddComment(resource.IdeaId, admin.PMemberId, "<p>Well; done</p>");
+            StoredDocument(projectId, admin.PMemberId, "notes.pdf").LinkTo("comment", commentId);
             Assert.True(BusinessEmail.SendEmailComment(commentId, resource.IdeaId, BusinessProject.Get(projectId), admin));
             Assert.Null(Mail(referent.Email, 500));
             ServicesResourceReferents.SaveList(new List<string> { referent.PMemberId.ToString() }, resource.IdeaId);
             Template(projectId, "RESOURCE_COMMENT_ADMIN");
             Assert.True(BusinessEmail.SendEmailComment(commentId, resource.IdeaId, BusinessProject.Get(projectId), admin));
-            Assert.Contains("B-RESOURCE_COMMENT_ADMIN [", Sent(referent.Email, "RESOURCE_COMMENT_ADMIN"));
+            var commented = Sent(referent.Email, "RESOURCE_COMMENT_ADMIN");
+            Assert.Contains("B-RESOURCE_COMMENT_ADMIN [", commented);
+            Assert.Contains("filename=notes.pdf", commented);
             Assert.True(BusinessEmail.SendEmailComment(commentId, 0, BusinessProject.Get(projectId), admin));
 
             // The evaluation mail is sent with the first portal project's template, synchronously.

@@ -33,6 +33,7 @@ namespace Business.Tests
             editor.ActionDestExtra = new VMTextBox(reader.Email + ";nobody@example.org");
             var nl = BusinessNewsLetters.Save(editor, null);
             Assert.True(nl.NewsLetterId > 0);
+            Assert.Equal("mostrecent", BusinessNewsLetterCompo.GetByNLId(nl.NewsLetterId).Single().Type);
             Assert.Equal(nl.NewsLetterId, BusinessNewsLetters.GetByExtId(" " + extId + " ").NewsLetterId);
             Assert.True(BusinessNewsLetters.Exist(0, extId));
             Assert.False(BusinessNewsLetters.Exist(nl.NewsLetterId, extId));
@@ -45,7 +46,7 @@ namespace Business.Tests
             Assert.Equal(new[] { group.ListId }, BusinessAction.GetDestination(action.ActionId));
             Assert.Equal(new[] { reader.Email }, BusinessAction.GetDestinationExtra(action.ActionId));
 
-            // The compositions follow the editor's newsletter id: the second save makes them, the third updates them.
+            // Later saves update the compositions.
             var edit = Editor(extId, "mostviewed", "2");
             edit.NewsLetter = new EntityNewsLetter { NewsLetterId = nl.NewsLetterId };
             edit.Id = new VMTextBox(nl.NewsLetterId.ToString());

@@ -130,6 +130,7 @@ namespace Business.Tests
             Assert.Single(BusinessArticle.GetAssociatedResources(article.ArticleId));
             Common.GuestModeEnabled = false;
             Assert.Contains(article.ArticleId, BusinessArticle.GetAllArticles(false, themeId: theme.CategoryId).Select(m => m.MessageId));
+            Assert.Contains(article.ArticleId, BusinessArticle.GetAllArticles(true, themeId: theme.CategoryId).Select(m => m.MessageId));
 
             // An upload kept in the temporary folder is stored as a document linked to the article.
             var name = TestData.Unique("notes") + ".txt";
@@ -191,11 +192,12 @@ namespace Business.Tests
             Assert.False(BusinessCommunity.LikePost(post.IdeaId));
             Assert.Equal(0, BusinessCommunity.GetLikesCount(pm.PMemberId));
 
-            Assert.Contains(post.IdeaId, BusinessCommunity.GetPosts().Select(i => i.IdeaId));
+            Assert.Equal("Agreed", BusinessCommunity.GetPosts().Single(i => i.IdeaId == post.IdeaId).Comments.Single().Content.Trim());
             Assert.Equal(1, BusinessCommunity.GetPostCount());
             Assert.Empty(BusinessCommunity.GetPosts(new List<string> { post.IdeaId.ToString() }));
             Assert.Contains(post.IdeaId, BusinessCommunity.GetPosts(null, "Hello").Select(i => i.IdeaId));
             Assert.Empty(BusinessCommunity.GetPosts(null, "zebra"));
+            Assert.Contains(post.IdeaId, BusinessCommunity.GetPosts(null, "agreed").Select(i => i.IdeaId));
             Assert.Empty(BusinessCommunity.GetPosts(null, null, member.PMemberId + 100000));
 
             // Member ids become project member ids of the current project.

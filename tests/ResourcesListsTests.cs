@@ -48,7 +48,7 @@ namespace Business.Tests
             Assert.Equal(new[] { first.IdeaId, second.IdeaId }, Ids(BusinessResource.GetAllForProjectMemberHeader(theme.TagId, 10)));
             Assert.Equal(new[] { second.IdeaId }, Ids(BusinessResource.GetRelatedIdeas(first.IdeaId)));
             Assert.Empty(BusinessResource.GetRelatedIdeas(alone.IdeaId));
-            Assert.Equal(3, BusinessResource.GetAllForProjectMemberAndSort("alphabetical", new List<int>()).Count);
+            Assert.Equal(new[] { alone.IdeaId, first.IdeaId, second.IdeaId }, Ids(BusinessResource.GetAllForProjectMemberAndSort("alphabetical", new List<int>())));
         }
 
         [Fact]
@@ -68,6 +68,14 @@ namespace Business.Tests
             // Dropped from the list when the author saves it without him.
             BusinessStudio.AddUserToDraftList(resource.IdeaId, member.PMemberId, new List<int>(), false);
             Assert.Empty(BusinessResource.GetCoAuthor(resource.IdeaId));
+
+            // In a contest, a new co-author gets a mail.
+            var contestant = TestData.SignedIn(ProjectKind.Contest);
+            var partner = Colleague(contestant);
+            CommunityEmailTests.On(contestant.ProjectId, "EmailsEnabled", "EmailSendEmailRecommendationEnabled");
+            CommunityEmailTests.Template(contestant.ProjectId, "RESOURCE_COAUTHOR_ADDED");
+            BusinessStudio.AddUserToDraftList(Resource(contestant, "entry").IdeaId, contestant.PMemberId, new List<int> { partner.PMemberId }, true);
+            Assert.NotNull(CommunityEmailTests.Mail(partner.Email, 10000, "S-RESOURCE_COAUTHOR_ADDED [entry]"));
         }
 
         [Fact]
@@ -94,6 +102,10 @@ namespace Business.Tests
             // A second import finds it there and makes no copy.
             BusinessResource.ImportHubResource(BusinessResource.Get(hubResource.IdeaId, false));
             Assert.Single(BusinessResource.GetAll(learner.ProjectId));
+
+            // The member's themes in use are those of his project only, not the hub's.
+            BusinessResource.AddCategory(learnTheme.TagId, Resource(learner, "own", true).IdeaId);
+            Assert.Equal(new[] { learnTheme.TagId }, BusinessThemes.GetUsedForProjectMember(learner.ProjectId).Select(t => t.TagId));
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace Business.Tests
         [Fact]
         public void IframePackageImportedWithItsMediaAndResource()
         {
-            var member = TestData.SignedIn();
+            var member = TestData.SignedIn(ProjectKind.TrainingCatalog);
             // No index file at the root of the archive: refused.
             Assert.NotEqual(string.Empty, BusinessIframePackage.Import(Zip("site/index.html"), null, true, "refused"));
 
@@ -52,9 +52,14 @@ namespace Business.Tests
             Assert.False(File.Exists(folder + "css/site.css"));
 
             var renamed = BusinessIframePackage.Save(new EditorForIframePackage { IframePackage = package, Label = new VMTextBox(" Visite 2 "), Code = new VMTextBox("V2") });
-            Assert.Equal("Visite 2", BusinessIframePackage.Get(package.Id.Value).Name);
+            Assert.Equal(("Visite 2", "V2"), (BusinessIframePackage.Get(package.Id.Value).Name, BusinessIframePackage.Get(package.Id.Value).Code));
+            var created = BusinessIframePackage.Save(new EditorForIframePackage { Label = new VMTextBox("Neuf"), Code = new VMTextBox("N1") });
+            Assert.Equal("N1", BusinessIframePackage.Get(created.Id.Value).Code);
+            // Deleted in a training catalog, the package takes its capsule (linked as the studio links it) to the trash.
+            BusinessResource.SetOrDropExtProp("PackageIframeId", package.Id.ToString(), capsule.IdeaId);
             Assert.True(BusinessIframePackage.Delete(renamed.Id.Value));
             Assert.True(BusinessIframePackage.Get(package.Id.Value).Deleted);
+            Assert.True(BusinessResource.IsInTrashList(capsule.IdeaId, member.ProjectId));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Entities;
+using kernel;
 using Models.Areas.Studio.EditorFor;
 using Models.Areas.Shared;
 using Xunit;
@@ -15,6 +16,11 @@ namespace Business.Tests
             var member = TestData.SignedIn(kernel.Enums.ProjectKind.Share);
             var a = ResourcesData.Resource(member, "A");
             var b = ResourcesData.Resource(member, "B");
+            // A section's illustration, a picture of the filer, becomes its banner among the project's thumbnails.
+            string picture = "media/" + TestData.Unique("up") + "_banniere.png";
+            System.IO.Directory.CreateDirectory(CfgVar.FILER_PATH + "media");
+            using (var image = new System.Drawing.Bitmap(4, 4))
+                image.Save(CfgVar.FILER_PATH + picture, System.Drawing.Imaging.ImageFormat.Png);
             int moduleId = BusinessModule.Save(new EditorForModule
             {
                 Resource = new EntityIdea(), Title = new VMTextBox("Onboarding"), Content = new VMCkeditor("<p>bienvenue</p>"),
@@ -22,7 +28,8 @@ namespace Business.Tests
                 {
                     new EditorForModuleSection { Section = new EntityIdea(), Position = 1, Title = new VMTextBox("Jour 1"), Madantory = new VMCheckbox(true),
                         TextColor = new VMColorPicker { Value = "dark" }, LinkedResourcesJoin = b.IdeaId + "," + a.IdeaId },
-                    new EditorForModuleSection { Section = new EntityIdea(), Position = 2, Title = new VMTextBox("Jour 2"), Madantory = new VMCheckbox(false) }
+                    new EditorForModuleSection { Section = new EntityIdea(), Position = 2, Title = new VMTextBox("Jour 2"), Madantory = new VMCheckbox(false),
+                        Illustration = new VMStudioConnectorGeneric { Path = picture } }
                 }
             });
 
@@ -32,6 +39,7 @@ namespace Business.Tests
             Assert.Equal("true", BusinessResource.GetExtProp("SYS_IsModule", moduleId));
             var sections = BusinessModule.GetSections(moduleId);
             Assert.Equal(2, sections.Count);
+            Assert.True(System.IO.File.Exists(CfgVar.THUMBNAIL_STORAGE_PATH + "tipi_" + member.ProjectId + "/MODULE_SECTION_banniere.png"));
             int first = BusinessModule.GetMandatorySections(moduleId).Single();
             Assert.Equal("Jour 1", BusinessResource.Get(first, false).Title);
             Assert.Equal("ModuleDarkColor", BusinessModule.GetTextColorClass(first));

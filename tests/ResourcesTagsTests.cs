@@ -17,11 +17,11 @@ namespace Business.Tests
             var member = TestData.SignedIn();
             var modality = BusinessModality.Save(new EditorForModality
             {
-                Title = new VMTextBox(" Classe "), ExternalId = new VMTextBox("MOD1"), Types = new VMDropDownList(((int)SystemTagType.Session).ToString())
+                Title = new VMTextBox(" Classe "), ExternalId = new VMTextBox("MOD1"), Description = new VMTextArea(" En salle "), Types = new VMDropDownList(((int)SystemTagType.Session).ToString())
             }, Form());
             Assert.Equal("Classe", modality.Label);
             Assert.Equal(modality.TagId, BusinessModality.GetByExtId(member.ProjectId, " MOD1 ").TagId);
-            Assert.Contains(BusinessModality.GetAll(member.ProjectId, "fr-FR"), t => t.TagId == modality.TagId);
+            Assert.Contains(BusinessModality.GetAll(member.ProjectId, "fr-FR"), t => t.TagId == modality.TagId && t.Description == "En salle");
             Assert.Single(BusinessSystemTag.GetAll(member.ProjectId, new List<SystemTagType> { SystemTagType.Session }, "fr-FR"));
             Assert.Empty(BusinessSystemTag.GetAll(member.ProjectId, new List<SystemTagType>(), "fr-FR"));
 

@@ -65,6 +65,8 @@ namespace Business.Tests
             // Drafts are listed on a hub (Share) project.
             var member = TestData.SignedIn(ProjectKind.Share);
             var resource = Resource(member, "original");
+            // Copied also when the project has no theme with an external id.
+            Assert.Equal("original - Duplicated", BusinessResource.Get(BusinessResource.Duplicate(resource.IdeaId), false).Title);
             // The copy keeps the categories the project shares with itself (with an external id).
             var theme = Category(member, TestData.Unique("TH"));
             BusinessResource.AddCategory(theme.TagId, resource.IdeaId);

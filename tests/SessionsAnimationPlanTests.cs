@@ -118,6 +118,7 @@ namespace Business.Tests
             BusinessAnimationPlanTemplate.AddTranslation("en-US", "Come (en)", "Hi (en)", template.TemplateId);
             Assert.Equal("Come (en)", BusinessAnimationPlanTemplate.GetTranslatedSubject("en-US", template.TemplateId));
             Assert.Equal("Hi (en)", BusinessAnimationPlanTemplate.GetTranslatedBody("en-US", template.TemplateId));
+            Assert.Equal(("Come (en)", "Hi (en)"), BusinessAnimationPlanTemplate.GetRootTemplateTree(false, "en-US").Select(t => (t.Subject, t.Body)).Single());
 
             Assert.True(BusinessAnimationPlanTemplate.Drop(template.TemplateId));
             Assert.Null(BusinessAnimationPlanTemplate.Get(template.TemplateId));

@@ -11,7 +11,7 @@ namespace Services
     /// </summary>
     public static class ServicesComment
     {
-        const string SimpleSelect = "select c.comment_id, c.idea_id, c.author_id, c.content, c.pinned, c.cdate as creation_date from IdeaComment c ";
+        internal const string SimpleSelect = "select c.comment_id, c.idea_id, c.author_id, c.content, c.pinned, c.cdate as creation_date from IdeaComment c ";
 
         /// <summary>
         /// The comment row alone.
@@ -29,7 +29,7 @@ namespace Services
             var comment = GetSimple(commentId);
             if (comment != null)
             {
-                comment.Documents = Db.Query<EntityDocument>("select d.document_id, d.project_id, d.sender_id, d.original_file_name, d.storage_file_name as storage_path, " +
+                comment.Documents = Db.Query<EntityDocument>("select d.document_id, d.project_id, d.sender_id, d.original_file_name, d.storage_file_name, " +
                     "d.file_size, (d.is_private <> 0) as is_private, d.kind, d.cdate as creation_date from DocumentLink l join Document d on d.document_id = l.document_id " +
                     "where l.object_type = 'comment' and l.object_id = @commentId order by d.document_id", new { commentId });
             }

@@ -16,11 +16,12 @@ namespace Services
             "i.status, (i.published <> 0) as published, (i.highlighted <> 0) as highlighted, i.highlighted_from, i.highlighted_to, i.illustration, i.language, " +
             "i.view_count, i.media_id, i.cdate as creation_date, i.is_session_libre";
 
-        const string Select = "select " + Columns + ", coalesce((select avg(v.value) from IdeaVote v where v.idea_id = i.idea_id), 0)::float8 as rate from Idea i ";
+        const string Select = "select " + Columns + ", coalesce((select avg(v.value) from IdeaVote v where v.idea_id = i.idea_id), 0)::float8 as rate, " +
+            "(select p.kind from Project p where p.project_id = i.project_id) as project_kind from Idea i ";
 
         static List<EntityIdea> Query(string where, object param) => Db.Query<EntityIdea>(Select + where, param);
 
-        /// <summary>The idea with its author, properties, keywords, categories, system tags and destinations.</summary>
+        /// <summary>The idea with its author, properties, keywords, categories, system tags, destinations and comments.</summary>
         public static EntityIdea Get(int id, bool enableCache = true)
         {
             var idea = GetSimple(id);
@@ -36,6 +37,7 @@ namespace Services
             idea.Themes = GetCategories(id);
             idea.Destinations = GetDestination(id);
             idea.Referents = ServicesResourceReferents.GetAllByResourceId(id);
+            idea.Comments = Db.Query<EntityComment>(ServicesComment.SimpleSelect + "where c.idea_id = @id order by c.cdate", new { id });
             return idea;
         }
 

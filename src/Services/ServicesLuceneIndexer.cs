@@ -10,7 +10,7 @@ using Lucene.Net.Util;
 namespace Services
 {
     /// <summary>
-    /// Full-text index of the resources of a project (Lucene.Net), one document per idea: id, title, content, keywords.
+    /// Full-text index of the resources of a project (Lucene.Net), one document per idea: id, title, content (with its comments), keywords.
     /// </summary>
     public static class ServicesLuceneIndexer
     {
@@ -24,7 +24,7 @@ namespace Services
             public string Keywords { get; set; }
         }
 
-        const string Select = "select i.idea_id, i.title, i.content, (select string_agg(t.label, ' ') from Tag t where t.tag_id in " +
+        const string Select = "select i.idea_id, i.title, concat_ws(' ', i.content, (select string_agg(c.content, ' ') from IdeaComment c where c.idea_id = i.idea_id)) as content, (select string_agg(t.label, ' ') from Tag t where t.tag_id in " +
             "(select tag_id from IdeaTag where idea_id = i.idea_id union select tag_id from IdeaCategory where idea_id = i.idea_id)) as keywords from Idea i ";
 
         static IndexWriter OpenWriter(string path, OpenMode mode)

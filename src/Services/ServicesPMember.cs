@@ -262,7 +262,7 @@ namespace Services
 
         public static List<EntityTag> GetUsedCategoryTree(int systemTagId, string culture, int projectMemberId, string extProp = "", string extPropValue = "") =>
             Db.Query<EntityTag>(ServicesProject.TagSelect +
-                " where t.type = 1 and exists (select 1 from IdeaCategory c join Idea i on i.idea_id = c.idea_id where c.tag_id = t.tag_id and " + Visible +
+                " where t.type = 1 and t.project_id = (select project_id from ProjectMember where pm_id = @pmId) and exists (select 1 from IdeaCategory c join Idea i on i.idea_id = c.idea_id where c.tag_id = t.tag_id and " + Visible +
                 " and (@systemTagId = 0 or exists (select 1 from IdeaTag st where st.idea_id = i.idea_id and st.tag_id = @systemTagId)) " +
                 "and (@extProp = '' or exists (select 1 from IdeaExtProp e where e.idea_id = i.idea_id and e.ep_key = @extProp and e.ep_value = @extPropValue))) " +
                 "order by coalesce(tt.value, t.label)",
@@ -288,13 +288,14 @@ namespace Services
         public static IEnumerable<int> GetFilteredIdeas(string tagList, int projectId, int projectMemberId) =>
             GetFilteredIdeas(tagList, string.Empty, 0, string.Empty, false, projectMemberId, 0, false, string.Empty, string.Empty, string.Empty, projectId, projectMemberId, false);
 
-        /// <summary>Ideas the project member can see, filtered by tags, keyword, author, status, bookmark, highlight, extended property and language.</summary>
+        /// <summary>Ideas the project member can see, filtered by tags, keyword (in the title, content or a comment), author, status, bookmark, highlight, extended property and language.</summary>
         public static IEnumerable<int> GetFilteredIdeas(string tagList, string keyword, int authorId, string status, bool bookmarked, int bookmarkPMemberId,
             int rowCount, bool highlighted, string extPropKey, string extPropValue, string lng, int projectId, int projectMemberId, bool shareProject) =>
             Db.Query<int>("select i.idea_id from Idea i where i.project_id = @projectId and " + Visible +
                 " and (cardinality(@tags) = 0 or exists (select 1 from IdeaTag it where it.idea_id = i.idea_id and it.tag_id = any(@tags)) " +
                 "or exists (select 1 from IdeaCategory ic where ic.idea_id = i.idea_id and ic.tag_id = any(@tags))) " +
-                "and (@keyword = '' or i.title ilike '%' || @keyword || '%' or i.content ilike '%' || @keyword || '%') " +
+                "and (@keyword = '' or i.title ilike '%' || @keyword || '%' or i.content ilike '%' || @keyword || '%' " +
+                "or exists (select 1 from IdeaComment c where c.idea_id = i.idea_id and c.content ilike '%' || @keyword || '%')) " +
                 "and (@authorId = 0 or i.author_id = @authorId) and (@status = '' or i.status::text = @status) " +
                 "and (not @bookmarked or exists (select 1 from IdeaMark b where b.idea_id = i.idea_id and b.pm_id = @bookmarkPMemberId)) " +
                 "and (not @highlighted or i.highlighted <> 0) " +

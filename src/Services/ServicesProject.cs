@@ -264,9 +264,10 @@ namespace Services
 
         public static List<EntityEmpTemplate> GetRootTemplateTree(bool usedOnly, string lng, int projectId) =>
             Db.Query<EntityEmpTemplate>(
-                "select t.template_id, t.ext_id, t.label, t.description, t.subject, t.body from EMP_Template t where t.project_id = @projectId " +
+                "select t.template_id, t.ext_id, t.label, t.description, coalesce(tr.subject, t.subject) as subject, coalesce(tr.body, t.body) as body from EMP_Template t " +
+                "left join EMP_TemplateTranslation tr on tr.template_id = t.template_id and tr.lng = @lng where t.project_id = @projectId " +
                 "and (not @usedOnly or exists (select 1 from EMP_Action a where a.template_id = t.template_id)) order by t.label",
-                new { projectId = Pid(projectId), usedOnly });
+                new { projectId = Pid(projectId), usedOnly, lng = lng ?? "" });
 
         public static List<EntityOrganization> GetOrganisations(int projectId) =>
             Db.Query<EntityOrganization>(ServicesPMember.OrgSelect + " where o.project_id = @projectId order by o.label",
@@ -342,14 +343,14 @@ namespace Services
                 "order by case when @sort = 'mostviewed' then i.view_count end desc, i.cdate desc limit case when @rowCount > 0 then @rowCount end",
                 new { projectId = Pid(projectId), categoryId, lng = lng ?? "", nullAllowed = lngNullAllowed, sort = sort ?? "", rowCount });
 
-        /// <summary>Reorders the given idea ids: bestrated, highlighted (only highlighted ones), mostviewed or mostrecent.</summary>
+        /// <summary>Reorders the given idea ids: bestrated, highlighted (only highlighted ones), mostviewed, alphabetical or mostrecent.</summary>
         public static IEnumerable<int> SortFoundIdeas(string ideaList, string sort, int projectId) =>
             Db.Query<int>(
                 "select i.idea_id from Idea i where i.idea_id = any(@ids) and i.project_id = @projectId " +
                 "and (@sort <> 'highlighted' or i.highlighted <> 0) order by " +
                 "case when @sort = 'bestrated' then (select count(*) from IdeaLike l where l.idea_id = i.idea_id) end desc nulls last, " +
                 "case when @sort = 'mostviewed' then i.view_count end desc nulls last, " +
-                "case when @sort = 'alpha' then i.title end, i.cdate desc",
+                "case when @sort in ('alpha', 'alphabetical') then i.title end, i.cdate desc",
                 new { ids = ParseIds(ideaList), sort = (sort ?? "").ToLower(), projectId = Pid(projectId) });
 
         public static List<EntityMessage> GetIdeaEvents(int projectId, int resourceId, bool upcomingOnly, bool highlightedOnly, string catList) =>
@@ -374,6 +375,8 @@ namespace Services
                 new { projectId = Pid(projectId), tagId, lng = lng ?? "", nullAllowed = lngNullAllowed, rowCount, highlightedOnly });
 
         public static List<EntityMessage> GetArticlesFromCat(int categoryId, string lng, bool lngNullAllowed, bool highlightedOnly) =>
-            GetArticlesFromTag(Common.CurrentProjectId, categoryId, lng, lngNullAllowed, 0, highlightedOnly);
+            Db.Query<EntityMessage>(ArticleSelect +
+                " where m.project_id = @projectId and m.type = 'A' and exists (select 1 from MessageCategory mc where mc.message_id = m.message_id and mc.tag_id = @categoryId) " +
+                "and (not @highlightedOnly or m.is_highlighted <> 0) order by m.cdate desc", new { projectId = Common.CurrentProjectId, categoryId, highlightedOnly });
     }
 }

@@ -12,7 +12,7 @@ namespace Services
         const string Select =
             "select t.tag_id, t.project_id, t.parent_tag_id as parent_category_id, t.label, t.label as translated_label, t.type, t.ext_id, " +
             "t.undeletable <> 0 as undeletable, t.type >= 2 as is_system, t.illustration, t.color as db_color, " +
-            "t.display_on_home_page <> 0 as display_on_home_page, t.community_id from Tag t";
+            "t.display_on_home_page <> 0 as display_on_home_page, t.community_id, t.description from Tag t";
 
         public static EntityTag Get(int tagId) => Db.First<EntityTag>(Select + " where t.tag_id = @tagId", new { tagId });
 
@@ -39,7 +39,7 @@ namespace Services
 
         /// <summary>Updates the tag; a tag without project (0) stays in its own.</summary>
         public static void Save(EntityTag tag) =>
-            Db.Execute("update Tag set label = @Label, ext_id = @ExtId, parent_tag_id = @parent, undeletable = @undeletable, type = @type, " +
+            Db.Execute("update Tag set label = @Label, ext_id = @ExtId, parent_tag_id = @parent, undeletable = @undeletable, type = @type, description = @Description, " +
                 "project_id = coalesce(nullif(@ProjectId, 0), project_id) " +
                 "where tag_id = @TagId",
                 new
@@ -50,6 +50,7 @@ namespace Services
                     undeletable = tag.Undeletable ? 1 : 0,
                     type = (int)tag.Type,
                     tag.ProjectId,
+                    tag.Description,
                     tag.TagId
                 });
 

@@ -51,7 +51,7 @@ namespace kernel
             }
         }
 
-        /// <summary>Records a new document; its file is to be written at StorageLocation + StorageFileName.</summary>
+        /// <summary>Records a new document; its file is to be written at StorageLocation + StorageFileName (its id and the extension).</summary>
         public int Create(int projectId, int senderId, string originalFileName, long fileSize, bool isPrivate = false)
         {
             return Insert(new { projectId, senderId, originalFileName, fileSize, isPrivate = isPrivate ? 1 : 0, kind = 0, objectId = (int?)null });
@@ -70,7 +70,7 @@ namespace kernel
         {
             int id = Db.Scalar<int>("insert into Document (project_id, sender_id, original_file_name, file_size, is_private, kind, object_id) "
                 + "values (@projectId, @senderId, @originalFileName, @fileSize, @isPrivate, @kind, @objectId) returning document_id", values);
-            Db.Execute("update Document set storage_file_name = document_id || '.bin' where document_id = @id", new { id });
+            Db.Execute("update Document set storage_file_name = document_id || '.' || lower(coalesce(substring(original_file_name from '\\.([^.\\\\/]*)$'), '')) where document_id = @id", new { id });
             Load(id);
             return id;
         }

@@ -488,7 +488,7 @@ namespace mltctrl
                     g.PixelOffsetMode = PixelOffsetMode.HighQuality;
                     g.DrawImage(source, new Rectangle(0, 0, width, height), sourceRect, GraphicsUnit.Pixel);
                 }
-                target.Save(destinationPath, FormatOf(destinationPath));
+                target.Save(kernel.PdfFiles.Local(destinationPath), FormatOf(destinationPath));
             }
         }
 
