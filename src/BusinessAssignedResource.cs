@@ -268,7 +268,7 @@ namespace Business
                     {
                         string url = resource.Title + ";" + kernel.CfgVar.IDEA_URL + "details.aspx?i=" + resourceId;
                         if (kernel.CfgVar.EVENT_EMAIL_NOTIFICATION_MEMBER == 1 && _member != null)
-                            BusinessEmail.SendEmailValidationIdeaAsgn(_member.Member.EmailCalcultated, kernel.CfgVar.EMAIL_FOLDER + kernel.CfgVar.EVENT_EMAIL_NOTIFICATION_MEMBER_BODYFILE_VALIDATE, url, !string.IsNullOrEmpty(_member.Member.Culture) ? _member.Member.Culture : "en-US");
+                            BusinessEmail.SendEmailValidationIdeaAsgn(_member.Member.EmailCalcultated, kernel.CfgVar.EVENT_EMAIL_NOTIFICATION_MEMBER_BODYFILE_VALIDATE, url, !string.IsNullOrEmpty(_member.Member.Culture) ? _member.Member.Culture : "en-US");
 
                         BusinessCommonClient.Instance.InvokeClientPostProcess(MethodInfo.GetCurrentMethod(), resourceId, new List<object>() { projectMemberId });
                     }

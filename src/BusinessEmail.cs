@@ -948,7 +948,7 @@ namespace Business
 						ProjectId = project.ProjectId
 					});
 				else
-					BusinessEmail.SendEmail(projectMember.Member.EmailCalcultated, kernel.CfgVar.CREATION_EMAIL, parameters, culture);
+					BusinessEmail.SendEmail(projectMember.Member.EmailCalcultated, kernel.CfgVar.CREATION_EMAIL, parameters, culture, project.ProjectId);
 			}
 		}
 

@@ -172,8 +172,7 @@ namespace Business.Tests
         public void XmlTemplateSendsAndAMissingFileFails()
         {
             var member = SignedIn();
-            var folder = Path.GetFullPath(CfgVar.EMAIL_FOLDER);
-            Directory.CreateDirectory(folder);
+            var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, CfgVar.EMAIL_FOLDER);
             var file = TestData.Unique("tpl") + ".xml";
             File.WriteAllText(Path.Combine(folder, file),
                 "<email><subject lang=\"fr-FR\">Sujet %1</subject><subject lang=\"en-US\">Subject %1</subject><body>Corps %2</body></email>");
@@ -282,14 +281,11 @@ namespace Business.Tests
             int projectId = admin.ProjectId;
             var referent = BusinessProjectMember.Get(TestData.Member(BusinessProject.Get(projectId), "Ada", "Byron").PMemberId);
 
-            // The SCORM failure report goes to the configured address from its XML template.
+            // The SCORM failure report goes to the configured address from its shipped XML template.
             On(projectId, "EmailSendEmailScormImportFailedEnabled");
-            var folder = Path.GetFullPath(CfgVar.EMAIL_FOLDER);
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, CfgVar.EMAIL_SCORM_IMPORT_FAILED), "<email><subject>Import of %3 failed</subject><body>%1 (%2): %4</body></email>");
             var package = TestData.Unique("pkg") + ".zip";
             BusinessEmail.SendScormImportFailed(referent, package, new List<string> { "bad.exe" }, ".exe");
-            var eml = Mail(CfgVar.EMAIL_SCORM_IMPORT_FAILED_ADDRESS, 10000, "Import of " + package);
+            var eml = Mail(CfgVar.EMAIL_SCORM_IMPORT_FAILED_ADDRESS, 10000, "import de " + package);
             Assert.Contains("bad.exe", eml);
             Assert.Contains(referent.Email, eml);
 
@@ -317,11 +313,11 @@ namespace Business.Tests
         [Fact]
         public void RegistrationAndCancellationRequestSendTheirMails()
         {
-            // A visitor who registers gets the account-created mail and the mail with his validation digit.
+            // A visitor who registers gets the account-created mail (from the shipped XML template, the project having no
+            // template of its own) and the mail with his validation digit.
             var project = TestData.Project(ProjectKind.Learn);
             Common.CurrentProjectId = project.ProjectId;
             On(project.ProjectId, "EmailsEnabled", "EmailSendOnCreationMemberAccountEnabled", "EmailSendValidationByDigit");
-            Template(project.ProjectId, "MEMBER_CREATED");
             Template(project.ProjectId, "ACTIVATE_ACCOUNT_BY_DIGIT");
             var email = Addr("reg");
             Assert.True(BusinessProjectMember.Register(new Models.Areas.Presentation.EditorFor.EditorForRegister
@@ -329,8 +325,10 @@ namespace Business.Tests
                 ProjectId = project.ProjectId, FirstName = new VMTextBox("Jean"), LastName = new VMTextBox("Dupont"), Email = new VMTextBox(email),
                 Gender = new VMDropDownList("M"), HashedPassword = "h1", HashedConfirmPassword = "h1"
             }, null));
-            Assert.Contains("[" + project.Url + "/login/]", Sent(email, "MEMBER_CREATED"));
-            int pmId = BusinessProjectMember.GetProjectMemberId(project.ProjectId, BusinessMember.GetByEmail(email).MemberId);
+            var registered = BusinessMember.GetByEmail(email);
+            var created = Mail(email, 10000, "Bonjour Jean " + registered.LastName + ",</p><p>Votre compte est créé, identifiant : " + email);
+            Assert.Contains("<a href=\"" + project.Url + "/login/\">", created);
+            int pmId = BusinessProjectMember.GetProjectMemberId(project.ProjectId, registered.MemberId);
             Assert.Contains("[" + BusinessProjectMember.GetExtProp(pmId, "SYS_AccountValidationDigit") + "]", Sent(email, "ACTIVATE_ACCOUNT_BY_DIGIT"));
 
             // A cancellation request is confirmed to its caller and told to the session's author.

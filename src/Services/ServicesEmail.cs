@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Xml.Linq;
 using Entities;
 
 namespace Services
@@ -79,34 +77,24 @@ namespace Services
         }
 
         /// <summary>
-        /// Fills the subject and body of the e-mail from an XML file (&lt;email&gt;&lt;subject/&gt;&lt;body/&gt;&lt;/email&gt;,
-        /// a "lng" attribute choosing the culture's variant); the path is taken from the application folder when
-        /// fromBaseDirectory is true. The e-mail comes back unchanged when the file does not exist.
+        /// Fills the subject and body of the e-mail from an XML template file, read as kernel.Email reads it; the path is
+        /// taken from the program's base folder when fromBaseDirectory is true. The e-mail comes back unchanged when the
+        /// file does not exist.
         /// </summary>
         public static EntityEmail LoadFromXml(string path, string culture, bool fromBaseDirectory, EntityEmail email)
         {
             string fullPath = (path ?? string.Empty).Replace('\\', Path.DirectorySeparatorChar);
-            if (fromBaseDirectory)
-            {
-                fullPath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fullPath));
-            }
+            fullPath = Path.GetFullPath(fromBaseDirectory ? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fullPath) : fullPath);
             if (!File.Exists(fullPath))
             {
                 return email;
             }
+            var template = new kernel.Email();
+            template.LoadFromXml(fullPath, culture);
             email = email ?? new EntityEmail();
-            var root = XDocument.Load(fullPath).Root;
-            email.Subject = Pick(root, "subject", culture) ?? email.Subject;
-            email.Body = Pick(root, "body", culture) ?? email.Body;
+            email.Subject = template.Subject ?? email.Subject;
+            email.Body = template.Body ?? email.Body;
             return email;
-        }
-
-        static string Pick(XElement root, string name, string culture)
-        {
-            var elements = root.Descendants().Where(x => string.Equals(x.Name.LocalName, name, StringComparison.OrdinalIgnoreCase)).ToList();
-            var chosen = elements.FirstOrDefault(x => string.Equals((string)x.Attribute("lng"), culture, StringComparison.OrdinalIgnoreCase))
-                ?? elements.FirstOrDefault(x => x.Attribute("lng") == null) ?? elements.FirstOrDefault();
-            return chosen?.Value;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Xml;
 
 namespace kernel
@@ -19,12 +20,13 @@ namespace kernel
 
         /// <summary>
         /// Reads the subject and body elements of the template (any letter case); an element inside (or carrying) a lang or
-        /// culture attribute equal to the language is preferred, otherwise the first one is used.
+        /// culture attribute equal to the language is preferred, otherwise the first one is used. A relative path is taken
+        /// from the program's base folder (the application folder of a web site).
         /// </summary>
         public void LoadFromXml(string path, string lng)
         {
             var document = new XmlDocument();
-            document.Load(path);
+            document.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path.Replace('\\', Path.DirectorySeparatorChar)));
             Subject = Pick(document, "subject", lng);
             Body = Pick(document, "body", lng);
         }
