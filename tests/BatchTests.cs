@@ -223,15 +223,13 @@ namespace Business.Tests
         public void SiteMapGenerateOnAnUnknownDomainFailsAndMailsTheLog()
         {
             var folder = MailFolder();
-            var mails = Directory.Exists(folder) ? Directory.GetFiles(folder).Length : 0;
+            var mails = Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
 
             var log = Run("TaskSiteMapGenerate", command => log2 => TaskSiteMapGenerate.Execute(log2, Value(command, "domain")), "/domain:" + TestData.Unique("nowhere") + ".test");
 
             Assert.EndsWith("_False.txt", log);
             Assert.Contains("No project is served on", File.ReadAllText(log));
-            var mail = Directory.GetFiles(folder).Select(x => new FileInfo(x)).OrderBy(x => x.LastWriteTime).Last();
-            Assert.True(Directory.GetFiles(folder).Length > mails);
-            Assert.Contains("Error !!! - Batch - TaskSiteMapGenerate", File.ReadAllText(mail.FullName));
+            Assert.Contains(Directory.GetFiles(folder).Except(mails), x => File.ReadAllText(x).Contains("Error !!! - Batch - TaskSiteMapGenerate"));
         }
 
         [Fact]

@@ -83,7 +83,6 @@ namespace Business.Tests
             mltctrl.CacheManager<object>.Remove("CachedFeatures_" + member.ProjectId);
             BusinessEmail.Create(member.ProjectId, "Signature", "Please sign", "Hello %1 / %2 / %5", "SESSION_SIGNATURE_LINK", "");
             string folder = CfgVar.Smtp.SpecifiedPickupDirectory.PickupDirectoryLocation;
-            var before = Directory.Exists(folder) ? Directory.GetFiles(folder).Length : 0;
 
             Assert.True(BusinessSignature.SendSigntureLinksToSessionParticipants(new SendSessionSignatureLinkDto
             {
@@ -93,9 +92,10 @@ namespace Business.Tests
 
             var token = BusinessSignature.GetMemberSessionSignatures(present.PMemberId, session.EventId).Single().Token;
             Assert.Empty(BusinessSignature.GetMemberSessionSignatures(absent.PMemberId, session.EventId));
-            var mails = Directory.GetFiles(folder).Select(File.ReadAllText).ToList();
-            Assert.Equal(before + 1, mails.Count);
-            Assert.Contains(mails, m => m.Contains("To: " + present.Email) && Body(m).Contains("/ http://localhost/sign/" + token));
+            // One signature mail, to the present participant; the folder's other mails are left aside.
+            var mail = Assert.Single(Directory.GetFiles(folder).Select(File.ReadAllText), m => m.Contains("Please sign") && (m.Contains(present.Email) || m.Contains(absent.Email)));
+            Assert.Contains("To: " + present.Email, mail);
+            Assert.Contains("/ http://localhost/sign/" + token, Body(mail));
         }
 
         [Fact]
