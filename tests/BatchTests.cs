@@ -306,14 +306,13 @@ namespace Business.Tests
         public void ImageCleanerArchivesThumbnailsNoLongerReferenced()
         {
             var project = WithDomain(TestData.Project());
+            // A portal without a thumbnail folder is skipped.
+            WithDomain(TestData.Project());
             var keep = TestData.Unique("keep") + ".jpg";
             var orphan = TestData.Unique("orphan") + ".jpg";
             Idea(project.ProjectId, "illustrated", keep);
-            foreach (var portal in ServicesProject.GetAll().Where(x => x.Domain != null))
-            {
-                Directory.CreateDirectory(CfgVar.THUMBNAIL_STORAGE_PATH + "tipi_" + portal.ProjectId);
-            }
             var thumbnails = CfgVar.THUMBNAIL_STORAGE_PATH + "tipi_" + project.ProjectId + "/";
+            Directory.CreateDirectory(thumbnails);
             foreach (var name in new[] { keep, "PR_" + keep, orphan })
             {
                 File.WriteAllText(thumbnails + name, name);
