@@ -25,6 +25,8 @@ namespace Business.Batch.Tasks
 
         private static ConcurrentBag<string> dynamicalExtendedPropertiesGenrated { get; set; }
 
+        private static readonly object dynamicalExtendedPropertiesLock = new object();
+
         /// <summary>
         /// Only the first portal with a domain receives the data. The CSV is deleted after every
         /// collaborator group finishes, including groups that failed.
@@ -100,8 +102,9 @@ namespace Business.Batch.Tasks
                         }
                     }
 
-                    // Check-then-add is not atomic, so two tasks can both reach the lookup; the
-                    // GetByExtId check below limits duplicate creation.
+                    // The check, lookup and save run under a lock so only one task creates
+                    // each definition.
+                    lock (dynamicalExtendedPropertiesLock)
                     if (!dynamicalExtendedPropertiesGenrated.Contains(r.Key) )
                     {
                         
