@@ -440,8 +440,10 @@ namespace Business.Tests
             var portal = Portal();
             var parent = TestData.Unique("ORG");
             var child = TestData.Unique("ORG");
+            var grandchild = TestData.Unique("ORG");
             var stale = Db.Scalar<int>("insert into Organisation (project_id, label, ext_id) values (@ProjectId, 'stale', @ext) returning org_id", new { portal.ProjectId, ext = TestData.Unique("OLD") });
-            var repository = Csv("Organizations.csv", "ExternalId;ParentExternalId;Culture;Label;Description;Address",
+            // The grandchild comes before its parent in the file.
+            var repository = Csv("Organizations.csv", "ExternalId;ParentExternalId;Culture;Label;Description;Address", grandchild + ";" + child + ";;Grandchild;;",
                 parent + ";;;Parent;Parent unit;1 main street", child + ";" + parent + ";;Child;Child unit;", ";;;;;");
 
             AssertSucceeded(Run("TaskImportOrganizations", command => log => TaskImportOrganizations.Execute(log, Value(command, "path")), "/path:" + repository));
@@ -450,6 +452,7 @@ namespace Business.Tests
             var childOrg = BusinessOrganization.GetByExtId(child, portal.ProjectId, "");
             Assert.Equal("Parent", parentOrg.Label);
             Assert.Equal(parentOrg.OrganizationId, childOrg.ParentOrganisationId);
+            Assert.Equal(childOrg.OrganizationId, BusinessOrganization.GetByExtId(grandchild, portal.ProjectId, "").ParentOrganisationId);
             Assert.Equal(1, Db.Scalar<int>("select disabled from Organisation where org_id = @stale", new { stale }));
             Assert.False(File.Exists(repository + "/Organizations.csv"));
         }

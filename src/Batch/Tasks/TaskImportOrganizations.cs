@@ -88,8 +88,11 @@ namespace Business.Batch.Tasks
                         if (entity != null)
                         {
                             log.Append("Organization " + result.ExternalId + " saved", LogLevel.SUCCESS);
-                            temp.Remove(result);
-                            hasChanged = true;
+                            if (string.IsNullOrWhiteSpace(result.ParentExternalId?.Trim()) || BusinessOrganization.GetByExtId(result.ParentExternalId.Trim(), projectId, "") != null)
+                            {
+                                temp.Remove(result);
+                                hasChanged = true;
+                            }
                         }
                         else
                         {
@@ -116,7 +119,7 @@ namespace Business.Batch.Tasks
 
             EntityOrganization parent = null;
             var entity = BusinessOrganization.GetByExtId(mapper.ExternalId?.Trim(), projectId, "");
-            if (entity == null)
+            if (entity == null || entity.ParentOrganisationId == 0)
             {
                 if (!string.IsNullOrWhiteSpace(mapper.ParentExternalId?.Trim()))
                 {
