@@ -55,7 +55,7 @@ namespace Business.Batch.Tasks
                     // fail on a missing path.
                     fileInfo.Directory.Create();
 
-                    File.WriteAllText(fileInfo.FullName, DateTime.Now.ToString("yyyy-MM-dd HH:mm"));
+                    File.WriteAllText(fileInfo.FullName, DateTime.Now.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
                 }
             }
 
@@ -199,7 +199,7 @@ namespace Business.Batch.Tasks
                 switch (action.VarRef)
                 {
                     case "digitalcdate":
-                        dateToSend = resource.CreationDate;
+                        dateToSend = resource.CreationDate.AddDays(action.CondDelta);
                         projectMembers.AddRange(GetGroupAndExtraProjectMembers(action));
                         break;
                     case "digitalassignationdate":
