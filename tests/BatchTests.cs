@@ -349,6 +349,14 @@ namespace Business.Tests
                 Assert.Contains("GET /BackOffice/Articles/_Index", site.Requests);
                 Assert.Equal("GET /login", site.Requests.Last());
                 Assert.NotNull(ServicesMember.GetByEmail("warmup@nomail.com"));
+
+                // A portal whose sign-in answers an error is logged and its key dropped.
+                using (new ServedPortals(site))
+                {
+                    var down = WithDomain(TestData.Project(), site.Url + "/down");
+                    Run("TaskWarmUp", TaskWarmUp.Execute);
+                    Assert.Equal(0, Db.Scalar<int>("select count(*) from APIAuth where project_id = @ProjectId and valid = 1", new { down.ProjectId }));
+                }
             }
         }
 

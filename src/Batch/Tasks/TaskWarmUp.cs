@@ -62,7 +62,9 @@ namespace Business.Batch.Tasks
                 // A POST with no body needs an explicit zero length.
                 request1.ContentLength = 0;
                 log.Append("authenticate url : " + project.Url + "/Presentation/Authenticate/WarmUp", kernel.Enums.LogLevel.Verbose);
-                // Failures of the sign-in request are not caught here and stop the whole run.
+                // Failures of the sign-in request are logged, and the run goes on with the next project.
+                try
+                {
                 using (HttpWebResponse response = request1.GetResponse() as HttpWebResponse)
                 {
                     stopwatch1.Stop();
@@ -78,6 +80,14 @@ namespace Business.Batch.Tasks
                         log.Append("called url : " + url, kernel.Enums.LogLevel.Verbose);
                         Request(project.Url, url, log,cookies);
                     }
+                }
+                }
+                catch (Exception ex)
+                {
+                    log.Catch(ex, project.Url + "/Presentation/Authenticate/WarmUp");
+                    log.SetAsError();
+                    Guid.TryParse(key, out Guid failedKey);
+                    Services.ServicesAPIAuth.InvalidAuthKey(failedKey);
                 }
 
 
