@@ -544,6 +544,9 @@ namespace Business.Tests
             {
                 lucca.Departments.Add(new LuccaStandIn.Department { Id = id + 1, Name = "Sales", Hierarchy = (id + 1).ToString(), ParentId = id, Level = 2 });
                 lucca.Departments.Add(new LuccaStandIn.Department { Id = id, Name = "Head office", Hierarchy = id.ToString(), Level = 1 });
+                // Lucca's hierarchy is the path of ids from the top department.
+                lucca.Departments.Add(new LuccaStandIn.Department { Id = id + 2, Name = "Support", Hierarchy = "/" + id + "/" + (id + 2) + "/", ParentId = id, Level = 2 });
+                lucca.Departments.Add(new LuccaStandIn.Department { Id = id + 3, Name = "Desk", Hierarchy = "/" + id + "/" + (id + 2) + "/" + (id + 3) + "/", ParentId = id + 2, Level = 3 });
 
                 AssertSucceeded(Run("TaskLuccaOrganization", TaskLuccaOrganization.Execute));
             }
@@ -552,6 +555,8 @@ namespace Business.Tests
             var sales = BusinessOrganization.GetByExtId("LUCCA_" + (id + 1), portal.ProjectId, "");
             Assert.Equal("Head office", head.Label);
             Assert.Equal(head.OrganizationId, sales.ParentOrganisationId);
+            var support = BusinessOrganization.GetByExtId("LUCCA_" + (id + 2), portal.ProjectId, "");
+            Assert.Equal(support.OrganizationId, BusinessOrganization.GetByExtId("LUCCA_" + (id + 3), portal.ProjectId, "").ParentOrganisationId);
             Assert.Equal(id.ToString(), BusinessOrganization.GetExtProp("SYS_LuccaOrganization_Hierarchy", head.OrganizationId));
         }
 

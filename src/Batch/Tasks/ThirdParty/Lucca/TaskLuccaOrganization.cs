@@ -59,9 +59,9 @@ namespace Business.Batch.Tasks.ThirdParty.Lucca
 
             EntityOrganization org = BusinessOrganization.GetByExtId(externalId, project.ProjectId);
 
-            // The parent is found through the stored Hierarchy property and not through the Lucca
-            // id; if nothing matches, 0 is passed as the parent.
-            int parentId = GetByExtProp("SYS_LuccaOrganization_Hierarchy", department.ParentId, project.ProjectId);
+            // The parent is found through the external id built from the Lucca parent id; if
+            // nothing matches, 0 is passed as the parent.
+            int parentId = BusinessOrganization.GetByExtId($"LUCCA_{department.ParentId}", project.ProjectId)?.OrganizationId ?? 0;
 
             org = BusinessOrganization.Save(new EditorForOrganization
             {
@@ -73,8 +73,7 @@ namespace Business.Batch.Tasks.ThirdParty.Lucca
 
             if (org != null)
             {
-                // The Hierarchy is stored here so that child departments processed later can find
-                // this organization as their parent.
+                // The Hierarchy is stored here as an external property of this organization.
                 BusinessOrganization.SetExternalProperty(org.OrganizationId, "SYS_LuccaOrganization_Hierarchy", department.Hierarchy);
                 log.Append($"Organization {externalId} create", LogLevel.Info);
             }
