@@ -204,11 +204,10 @@ namespace Business
                 {
                     editor.Action.DestinationId = destId;
                 }
-                // ExternalId is dereferenced without a null guard; an empty value keeps the stored
-                // ExtId.
-                if (!string.IsNullOrWhiteSpace(editor?.ExternalId.Value))
+                // A missing or empty ExternalId keeps the stored ExtId.
+                if (!string.IsNullOrWhiteSpace(editor?.ExternalId?.Value))
                 {
-                    editor.Action.ExtId = editor?.ExternalId.Value;
+                    editor.Action.ExtId = editor?.ExternalId?.Value;
                 }
                 editor.Action.CondDelta = condDelta;
                 // "0" means before the reference date, so the delay is negated (5 becomes -5);
@@ -221,9 +220,8 @@ namespace Business
                 {
                     editor.Action.CondDelta = 0;
                 }
-                // DateOrder.Value is read here before the null check on the next line, so a null
-                // DateOrder throws at this point.
-                editor.Action.VarRef = editor.DateOrder.Value;
+                // A missing DateOrder leaves VarRef null.
+                editor.Action.VarRef = editor.DateOrder?.Value;
                 // For fixed-date modes the absolute date replaces the relative delay, so CondDelta
                 // is reset to 0; an unparsable date becomes DateTime.MinValue.
                 if (editor.DateOrder != null && editor.DateOrder.Value != null && (editor.DateOrder.Value.Equals("digitalspecific")||editor.DateOrder.Value.Equals("sessionspecific")))
@@ -266,13 +264,13 @@ namespace Business
                         RemoveDestinationExtra(ServicesMember.GetProjectMemberId(BusinessCommon.CurrentProjectId, m.MemberId), action.ActionId);
                     }
                 }
-                // tActionDestExtra is assumed non-null; entries are split on commas without
-                // trimming, so "a@x, b@x" looks up " b@x".
+                // tActionDestExtra is assumed non-null; entries are split on commas and trimmed,
+                // so "a@x, b@x" looks up "b@x".
                 if (!String.IsNullOrEmpty(editor.tActionDestExtra.Value))
                 {
                     foreach (var x in editor.tActionDestExtra.Value.Split(','))
                     {
-                        var m = ServicesMember.GetByEmail(x);
+                        var m = ServicesMember.GetByEmail(x.Trim());
                         if (m != null)
                         {
                             AddDestinationExtra(ServicesMember.GetProjectMemberId(BusinessCommon.CurrentProjectId, m.MemberId), action.ActionId);
