@@ -294,9 +294,11 @@ namespace Business
                 foreach (string destinationExtra in destinationsExtra)
                 {
                     var member = ServicesMember.GetByEmail(destinationExtra);
-                    // Extra recipients are resolved by e-mail to a project member of the current
-                    // project, not of the projectId argument.
-                    BusinessAction.AddDestinationExtra(ServicesMember.GetProjectMemberId(Services.Common.CurrentProjectId, member.MemberId), newAction.ActionId);
+                    if (member == null)
+                        continue;
+                    // Extra recipients are resolved by e-mail to a project member of the
+                    // projectId argument.
+                    BusinessAction.AddDestinationExtra(ServicesMember.GetProjectMemberId(projectId, member.MemberId), newAction.ActionId);
                 }
 
                 // END UPDATE EMP_ActionDestinationExtra
