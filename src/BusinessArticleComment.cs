@@ -49,7 +49,7 @@ namespace Business
             if (ServicesMComment.PinUnpin(!comments.Pinned, commentId))
             {
                 var messageEntity = BusinessArticle.Get(comments.MessageId);
-                new TraceLogManager((comments.Pinned ? "pinned" : "unpinned"), "comment", commentId,
+                new TraceLogManager((!comments.Pinned ? "pinned" : "unpinned"), "comment", commentId,
                     additionnalInfo: new { MessageId = comments.MessageId, Title = messageEntity.Title, AuthorId = comments.AuthorId, Content = comments.Content });
 
                 return !comments.Pinned;
