@@ -756,7 +756,7 @@ namespace Business
                 {
                     // allowInvisibleResource keeps every returned resource, so completed items
                     // stay listed even when they are now hidden.
-                    return result.Select(x => x.ResourceId.Value);
+                    return result.Where(x => x.ResourceId.HasValue).Select(x => x.ResourceId.Value);
                 }
 
                 IEnumerable<int> invisibleResources = BusinessCommon.ExecuteDataSet(string.Format("select idea_id from InvisibleResources({0})", projectId))?.Tables[0].AsEnumerable().Select(x => x.Field<int>("idea_id"));
@@ -766,13 +766,13 @@ namespace Business
                     invisibleResources = Enumerable.Empty<int>();
                 }
                
-                return result.Select(x => x.ResourceId.Value).Where(x => !invisibleResources.Contains(x));
+                return result.Where(x => x.ResourceId.HasValue).Select(x => x.ResourceId.Value).Where(x => !invisibleResources.Contains(x));
             }
             else if (Features.Instance.IsEnabled("CanAccessIfRegisteredAndMandatory", projectId))
             {
                 if (allowInvisibleResource)
                 {
-                    return result.Select(x => x.ResourceId.Value);
+                    return result.Where(x => x.ResourceId.HasValue).Select(x => x.ResourceId.Value);
                 }
 
                 IEnumerable<int> invisibleResources = BusinessCommon.ExecuteDataSet(string.Format("select idea_id from InvisibleResourcesExceptWaitingRoom({0})", projectId))?.Tables[0].AsEnumerable().Select(x => x.Field<int>("idea_id"));
@@ -783,7 +783,7 @@ namespace Business
                 }
 
                 // In this mode only mandatory assignments count as accessible.
-                return result.Where(x => x.Mandatory.HasValue && x.Mandatory.Value).Select(x => x.ResourceId.Value).Where(x => !invisibleResources.Contains(x));
+                return result.Where(x => x.Mandatory.HasValue && x.Mandatory.Value && x.ResourceId.HasValue).Select(x => x.ResourceId.Value).Where(x => !invisibleResources.Contains(x));
             }
             else
             {
