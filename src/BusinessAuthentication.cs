@@ -191,7 +191,7 @@ namespace Business
 			// get number ip same in list cache key of error 
 			int countIpBlacklist = blackListinOnMinuteOld.Where(x => x.Equals(ip)).Count();
 
-			if (!CfgVar.WHITELISTED_IPS.Split(';').ToList<string>().Contains(ip) && blackListinOnMinuteOld != null && (countIpBlacklist >= CfgVar.MAX_NUMBER_FAILEDCONNEXION))
+			if (CfgVar.MAX_NUMBER_FAILEDCONNEXION > 0 && !CfgVar.WHITELISTED_IPS.Split(';').ToList<string>().Contains(ip) && blackListinOnMinuteOld != null && (countIpBlacklist >= CfgVar.MAX_NUMBER_FAILEDCONNEXION))
 			{
 				CacheManager<bool>.Add(String.Format("IP_BlackListed_{0}", ip), true, (CfgVar.DURATION_DISABLEDCONNEXION * 60));
 			}
