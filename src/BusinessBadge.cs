@@ -198,7 +198,7 @@ namespace Business
                 string objectType = string.Empty;
                 // The posted object may be either a key or a value of AssociateObjects; a key maps
                 // to its value, a value is kept as is, and anything else gives an empty type.
-                if (BusinessConstants.AssociateObjects.ContainsKey(editor.AssociateObject?.Value?.Trim()))
+                if (editor.AssociateObject?.Value != null && BusinessConstants.AssociateObjects.ContainsKey(editor.AssociateObject?.Value?.Trim()))
                 {
                     objectType = BusinessConstants.AssociateObjects[editor.AssociateObject?.Value?.Trim()];
                 }
@@ -256,7 +256,7 @@ namespace Business
                         && !editor.Illustration.Path.Contains("/thumbnails/") && !editor.Illustration.Path.Contains("/spoc_media/")
                         && !editor.Illustration.Path.Contains("/spoc/") && !editor.Illustration.Path.ToLower().Contains("http"))
                     {
-                        var tmp = editor.Illustration.Path.Split('/');
+                        var tmp = editor.Illustration.Path.Split('/', '\\');
                         // Only the file name is kept; the file is looked up in the badge media
                         // folder under that name.
                         var img = tmp[tmp.Length - 1];
