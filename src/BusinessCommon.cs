@@ -109,10 +109,6 @@ namespace Business
 
         public static bool HasPermission(string _object, string _action)
 		{
-			if (CurrentMember?.Email == "root@nomail.com")
-			{
-				return true;
-			}
 			return Services.Common.HasPermission(_object, _action);
 		}
 
@@ -422,9 +418,12 @@ namespace Business
 		public static string GetDurationFromSecond(string seconds)
 		{
 			double actionDoubleDuration;
-			double.TryParse(seconds.Replace(".", ","), out actionDoubleDuration);
+			double.TryParse(seconds.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out actionDoubleDuration);
 			int actionIntDuration;
-			int.TryParse(seconds, out actionIntDuration);
+			if (!int.TryParse(seconds, out actionIntDuration))
+			{
+				actionIntDuration = (int)Math.Round(actionDoubleDuration);
+			}
 			TimeSpan t = TimeSpan.FromSeconds(actionIntDuration);
 			string durationLiteral = string.Empty;
 
