@@ -91,6 +91,7 @@ namespace Business
                 if (isnew)
                 {
                     editor.Competency = (EntityCompetency)BusinessCompetencies.Save(projectId, editor.Label?.Value, editor.Descriptif?.Value, (int)projectMemberId);
+                    if (editor.Competency == null) return null;
                 }
                 else
                 {

@@ -180,7 +180,7 @@ namespace Business.Tests
             Assert.Null(BusinessCompetencies.Get(stored.CompetenciesId));
             Assert.False(BusinessCompetencies.Delete(0));
             Assert.Null(BusinessCompetencies.Save(0, "  ", null, member.PMemberId));
-            Assert.Throws<NullReferenceException>(() => BusinessCompetencies.Save(new EditorForCompetency { Label = new VMTextBox("") }, null));
+            Assert.Null(BusinessCompetencies.Save(new EditorForCompetency { Label = new VMTextBox("") }, null));
         }
 
         [Fact]
