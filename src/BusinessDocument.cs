@@ -206,8 +206,6 @@ namespace Business
                 var res = BusinessResource.Get(resourceId, true);
                 if (res != null) { 
                     bool.TryParse(res.GetExtPropKey("SYS_CERTIFICATE") + "", out bool sess_certificate);
-                    if (System.Web.HttpContext.Current != null && System.Web.HttpContext.Current.Request != null)
-                        sess_certificate = true;
 
                     var idea = BusinessAssignedResource.Get(projectMemberId, resourceId);
                     if (idea != null && BusinessScorm.IsSuccessed(idea.Status) && sess_certificate)

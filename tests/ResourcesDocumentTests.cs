@@ -88,6 +88,9 @@ namespace Business.Tests
             Assert.Null(BusinessDocument.GenerateCertificate(member.PMemberId, resource.IdeaId, "Certificat", values));
             Assert.True(BusinessAssignedResource.AssignToProjectMember(resource.IdeaId, member.PMemberId));
             BusinessAssignedResource.Update(BusinessAssignedResource.Get(member.PMemberId, resource.IdeaId).IdeaAsgnId, "passed", 100);
+            // Only a resource that gives a certificate has one made.
+            Assert.Null(BusinessDocument.GenerateCertificate(member.PMemberId, resource.IdeaId, "Certificat", values));
+            BusinessResource.SetOrDropExtProp("SYS_CERTIFICATE", "true", resource.IdeaId);
             int? id = BusinessDocument.GenerateCertificate(member.PMemberId, resource.IdeaId, "Certificat", values);
             // The values are drawn on white boxes over %1 and %2, which stay in the text layer.
             string text = PdfText(BusinessDocument.Get(id.Value).StoragePath);
