@@ -612,7 +612,7 @@ namespace Business
 			if (FeaturesManager.Emails.Resource.IsSendEmailRecommendationEnabled)
 			{
 				var sParameters = string.Empty;
-				sParameters += string.Format("{0};{1};{2};{3}/idea/Details.aspx?i={4};{5}", new object[] { BusinessCommon.CurrentPMember.RevertedFullName, resource.Title, targetUser.FirstName, Common.CurrentProject.Url, resource.IdeaId, content.Replace(";", ",").Replace("\n", "<br/>").Replace("\r", "<br/>").Replace("\t", "<br/>") });
+				sParameters += string.Format("{0};{1};{2};{3}/idea/Details.aspx?i={4};{5}", new object[] { BusinessCommon.CurrentPMember.RevertedFullName, resource.Title, targetUser.FirstName, Common.CurrentProject.Url, resource.IdeaId, mltctrl.Utils.htm2txt(content).Replace(";", ",").Replace("\n", "<br/>").Replace("\r", "<br/>").Replace("\t", "<br/>") });
 
 				var lng = !string.IsNullOrEmpty(targetUser.Culture) ? targetUser.Culture : "en-US";
 				var emailreco = BusinessEmail.Get(BusinessCommon.CurrentProjectId, "RESSOURCE_RECOMMENDATION", (!string.IsNullOrEmpty(targetUser.Culture) ? targetUser.Culture : "en-US"));
@@ -1151,6 +1151,8 @@ namespace Business
             EntityProject project = BusinessProject.GetAll().FirstOrDefault(x => x.Kind == ProjectKind.Portal);
 
             EntityEmail emailvalidationestim = BusinessEmail.Get(project.ProjectId, "MEMBER_EVALUATION_EMAIL", CfgVar.DEFAULT_CULTURE);
+            if (emailvalidationestim == null)
+                return false;
             return BusinessEmail.SendEmailSync(new EntityEmailAsynchrone
             {
                 To = pm.Email,
@@ -1489,7 +1491,7 @@ namespace Business
                     var externalId = field.GetValue(null).ToString().Trim();
                     if (!extIds.Contains(externalId))
                     {
-                        SaveFromField(field);
+                        SaveFromField(field, project.ProjectId);
                     }
                 }
             }
@@ -1502,7 +1504,7 @@ namespace Business
                     var externalId = field.GetValue(null).ToString().Trim();
                     if (!extIds.Contains(externalId))
                     {
-                        SaveFromField(field);
+                        SaveFromField(field, project.ProjectId);
                     }
                 }
             }
@@ -1513,24 +1515,18 @@ namespace Business
                 var externalId = field.GetValue(null).ToString().Trim();
                 if (!extIds.Contains(externalId))
                 {
-                    SaveFromField(field);
+                    SaveFromField(field, project.ProjectId);
                 }
             }
         }
 
-		private static void SaveFromField(FieldInfo field)
-        {
-            var externalId = field.GetValue(null).ToString();
-
-            Save(new Models.Areas.BackOffice.EditorFor.EditorForEmail
-            {
-                Title = new Models.Areas.Shared.VMTextBox() {Value = field.Name},
-                Body = new Models.Areas.Shared.VMCkeditor() {Value = "Not implemented"},
-                Subject = new Models.Areas.Shared.VMTextBox() {Value = field.Name},
-                ExternalId = new Models.Areas.Shared.VMTextBox() {Value = externalId}
-            },
-            null);
-        }
+		private static void SaveFromField(FieldInfo field, int projectId)
+		{
+			var externalId = field.GetValue(null).ToString();
+			var email = Create(projectId, field.Name, field.Name, "Not implemented", externalId, null);
+			if (email != null)
+				new TraceLogManager("created", "email", email.Id, new { email.Title, email.ExternalId });
+		}
 		#endregion
 
 		/// <summary>
