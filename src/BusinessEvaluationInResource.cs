@@ -113,8 +113,8 @@ namespace Business
             if (_immediateEvaluationId != null && _immediateEvaluationId.Value != 0)
             {
                 // A new link is created when none is immediate, or, under the evaluation modality,
-                // when none uses this evaluation id. Otherwise the first immediate link is
-                // repointed.
+                // when none uses this evaluation id. Otherwise the immediate link with this id
+                // (under the modality) or the first immediate link is repointed.
                 if (!evals.Any(e => e.DelayDay == null) || (IsEvaluationTypeModality && !evals.Any(e => e.DelayDay == null && e.EvaluationId == _immediateEvaluationId.Value)))
                 {
                     functionSuccess1 = ServicesEvaluationInResource.Create(new EntityEvaluationInResource()
@@ -128,7 +128,7 @@ namespace Business
                 }
                 else
                 {
-                    var immediateEvaluation = evals.First(e => e.DelayDay == null);
+                    var immediateEvaluation = evals.First(e => e.DelayDay == null && (!IsEvaluationTypeModality || e.EvaluationId == _immediateEvaluationId.Value));
                     immediateEvaluation.EvaluationId = _immediateEvaluationId.Value;
                     functionSuccess1 = ServicesEvaluationInResource.Update(immediateEvaluation) > 0;
                 }
@@ -151,7 +151,7 @@ namespace Business
                 }
                 else
                 {
-                    var delayedEvaluation = evals.First(e => e.DelayDay != null);
+                    var delayedEvaluation = evals.First(e => e.DelayDay != null && (!IsEvaluationTypeModality || e.EvaluationId == _delayedEvaluationId.Value));
                     delayedEvaluation.EvaluationId = _delayedEvaluationId.Value;
                     // The delay is overwritten together with the evaluation, so an existing
                     // delayed link takes the new day count.

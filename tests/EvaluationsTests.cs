@@ -310,9 +310,9 @@ namespace Business.Tests
             Assert.True(BusinessEvaluationInResource.Save(second.Id.ToString(), null, idea));
             var links = BusinessEvaluationInResource.GetByIdeaId(int.Parse(idea));
             Assert.Equal(new[] { first.Id, second.Id }, links.Select(l => l.EvaluationId));
-            // An evaluation already linked: the first immediate link is repointed to it.
+            // An evaluation already linked keeps its own link; the other evaluation's link stays.
             Assert.True(BusinessEvaluationInResource.Save(second.Id.ToString(), null, idea));
-            Assert.Equal(new[] { second.Id, second.Id }, BusinessEvaluationInResource.GetByIdeaId(int.Parse(idea)).Select(l => l.EvaluationId));
+            Assert.Equal(new[] { first.Id, second.Id }, BusinessEvaluationInResource.GetByIdeaId(int.Parse(idea)).Select(l => l.EvaluationId));
 
             // Trainees are the members whose assignment is not Incomplete.
             Services.IdeaAsgn.CreateOrUpdateStatus(member.PMemberId, int.Parse(idea), "C");
