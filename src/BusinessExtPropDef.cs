@@ -103,7 +103,7 @@ namespace Business
                                                    editor.Key?.Value,
                                                    editor.Type?.Value,
                                                    editor.Title?.Value,
-                                                   editor.DisplayOutsideForm.Value,
+                                                   editor.DisplayOutsideForm != null ? editor.DisplayOutsideForm.Value : false,
                                                    (ExtPropDefKind)kind);
                 }
                 else
