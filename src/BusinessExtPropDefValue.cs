@@ -65,7 +65,7 @@ namespace Business
                     (lng, value) => AddTranslation(lng, value, editor.ExternalPropertyValue.ExtPropDefValueId));
             }
 
-            return editor.ExternalPropertyValue;
+            return editor?.ExternalPropertyValue;
         }
 
         public static List<EntityExtPropDefValue> GetValues(int extPropDefId, bool loadTranslatedLabel = true)
