@@ -191,7 +191,7 @@ namespace Business
                                 var node = doc.DocumentNode.SelectSingleNode("//div[@class='cell_result']");
                                 // The iframe points at the web path of the package folder,
                                 // matching pathDirectory.
-                                HtmlNode contentNode = HtmlAgilityPack.HtmlNode.CreateNode("<span><div style=\"position: position:relative;width:100%;height:0;padding-bottom:calc(56.25% + 40px);\"><iframe allowfullscreen=\"\" style=\"position: absolute; width: 100%; height: 100%; border: solid 1px #333;\" src=\"/iframe_package/" + pathDirectory + "\"></iframe></div></span>");
+                                HtmlNode contentNode = HtmlAgilityPack.HtmlNode.CreateNode("<span><div style=\"position:relative;width:100%;height:0;padding-bottom:calc(56.25% + 40px);\"><iframe allowfullscreen=\"\" style=\"position: absolute; width: 100%; height: 100%; border: solid 1px #333;\" src=\"/iframe_package/" + pathDirectory + "\"></iframe></div></span>");
                                 node.AppendChild(contentNode);
                                 var documentHtmlConfig = doc.DocumentNode.OuterHtml;
                                 ServicesModality.IdeaModalitySave(
