@@ -356,10 +356,9 @@ namespace Business
                     string lngDescr = ServicesTag.GetTranslatedDescr(modalityId, pair.Key);
                     if (!string.IsNullOrWhiteSpace(lngDescr))
                     {
-                        // ProjectId was set to the target above, so this is always true here and
-                        // every copied description gets a leading underscore, also across
-                        // projects.
-                        if (modality.ProjectId == targetProjectId)
+                        // A prefix is only built for a same-project copy, so only those copied
+                        // descriptions get a leading underscore.
+                        if (!string.IsNullOrEmpty(idPrefix))
                         {
                             lngDescr = "_" + lngDescr;
                         }
