@@ -151,7 +151,7 @@ namespace Business
             NLCompos.Add(NLCompo2);
         }
         
-        if (editor.NewsLetterCompos.Count == 0 || editor.NewsLetterCompos.Count == 2)
+        if (editor.NewsLetterCompos.Count == 0 || editor.NewsLetterCompos.Count == 1 || editor.NewsLetterCompos.Count == 2)
         {
 
           if (!string.IsNullOrEmpty(nlCompoType3ToCreate) || quantityNLC3 > 0)
@@ -206,6 +206,8 @@ namespace Business
             Delete(editor.NewsLetterCompos[2].NewsLetterCompoId);
           }
         }
+
+        editor.NewsLetterCompos = GetByNLId(idNL);
       }
 
       return editor?.NewsLetterCompos;
