@@ -447,8 +447,8 @@ namespace Business
 
             }
             // The client post-process always runs, even when editor is null. In that case
-            // editor.Organization is read from a null editor.
-            return BusinessCommonClient.Instance.InvokeClientPostProcess(MethodInfo.GetCurrentMethod(), editor.Organization);
+            // it receives a null organization.
+            return BusinessCommonClient.Instance.InvokeClientPostProcess(MethodInfo.GetCurrentMethod(), editor?.Organization);
         }
 
         private static void GenerateProjectMembersDestinationParentChange(int organizationId, int oldOrganizationId, int authorId)
