@@ -75,10 +75,6 @@ namespace Business
             {
                 return false;
             }
-            if (BusinessCommon.CurrentMember.Email == "warmup@mail.example" || BusinessCommon.CurrentMember.Email == "root@mail.example")
-            {
-                return true;
-            }
             // A right granted directly is checked first. The EDT fallback below applies only when
             // that check fails.
             bool ret = Services.Common.HasPermission(objectPermission, action);
@@ -566,23 +562,23 @@ namespace Business
         }
 
         /// <summary>
-        /// This toggles rights rather than setting them to a given value. It returns false and
+        /// This sets rights to the given value. It returns false and
         /// changes nothing when the member belongs to another project.
         /// </summary>
         public static bool UpdateProjectMemberPermission(int projectMemberId, string objectPermission, string actionPermission, bool allowed)
         {
             if (BusinessProjectMember.Get(projectMemberId).ProjectId == BusinessCommon.CurrentProjectId)
             {
-                // The chosen right is flipped from its stored state.
-                UpdatePermissionUnitary(projectMemberId, objectPermission, actionPermission);
+                // The chosen right is set to the requested state.
+                SetPermissionUnitary(projectMemberId, objectPermission, actionPermission, allowed);
                 // mise à jour des autres permissions en fonction de celle selectionnée
                 if (actionPermission == "MNG")
                 {
-                    // After MNG, the NEW, EDT and DEL rights are each flipped separately, so one
-                    // that already differed from MNG ends up opposite to it.
-                    UpdatePermissionUnitary(projectMemberId, objectPermission, "NEW");
-                    UpdatePermissionUnitary(projectMemberId, objectPermission, "EDT");
-                    UpdatePermissionUnitary(projectMemberId, objectPermission, "DEL");
+                    // After MNG, the NEW, EDT and DEL rights are each set to the same state as
+                    // MNG.
+                    SetPermissionUnitary(projectMemberId, objectPermission, "NEW", allowed);
+                    SetPermissionUnitary(projectMemberId, objectPermission, "EDT", allowed);
+                    SetPermissionUnitary(projectMemberId, objectPermission, "DEL", allowed);
                 }
                 // The profile is checked only after all toggles, so the check sees the final
                 // rights. It can only lower a profile, never raise it.
@@ -632,6 +628,16 @@ namespace Business
                 {
                     BusinessProjectMember.SetProfil(projectMemberId, ProjectMemberStatuses.Lmm, BusinessCommon.CurrentProjectId);
                 }
+            }
+        }
+
+        private static void SetPermissionUnitary(int projectMemberId, string objectPermission, string actionPermission, bool allowed)
+        {
+            CacheManager<int>.Remove($"CachedPermission_{objectPermission}_{actionPermission}_{projectMemberId}_{BusinessCommon.CurrentProjectId}");
+            bool granted = ServicesPMember.GetPermission(objectPermission, actionPermission, projectMemberId, false, BusinessCommon.CurrentProjectId) == 1;
+            if (granted != allowed)
+            {
+                UpdatePermissionUnitary(projectMemberId, objectPermission, actionPermission);
             }
         }
 

@@ -203,6 +203,9 @@ namespace Business.Tests
             Assert.True(BusinessPermission.UpdateProjectMemberPermission(member.PMemberId, "ART", "MNG", false));
             Assert.False(BusinessPermission.HasPermission("ART", "MNG"));
             Assert.False(BusinessPermission.HasPermission("ART", "EDT"));
+            // Asking again for a right already removed keeps it removed.
+            Assert.True(BusinessPermission.UpdateProjectMemberPermission(member.PMemberId, "ART", "MNG", false));
+            Assert.False(BusinessPermission.HasPermission("ART", "MNG"));
             Assert.True(BusinessPermission.UpdateProjectMemberPermission(member.PMemberId, "ART", "EDT", true));
             Assert.True(BusinessPermission.HasPermission("ART", "MNG"));
             Assert.Equal("CMN", BusinessProjectMember.GetExtProp(member.PMemberId, "PMROLE"));
