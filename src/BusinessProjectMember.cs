@@ -572,7 +572,7 @@ namespace Business
 
         public static List<Entities.EntityOrganization> GetOrganisations(int projectMemberId, bool isthelowest, kernel.Enums.OrganizationMemberRole? role = null)
         {
-            return Services.ServicesPMember.GetOrganisations(projectMemberId, false, role);
+            return Services.ServicesPMember.GetOrganisations(projectMemberId, isthelowest, role);
         }
 
         /// <summary>
@@ -685,7 +685,7 @@ namespace Business
                         if ((!string.IsNullOrWhiteSpace(editor.Avatar?.Path) && !editor.Avatar.Path.Contains("/thumbnails/") && !editor.Avatar.Path.ToLower().Contains("http")))
                         {
 
-                            avatar = editor.Avatar.Path.Split('/')[editor.Avatar.Path.Split('/').Length - 1];
+                            avatar = editor.Avatar.Path.Split('/', '\\')[editor.Avatar.Path.Split('/', '\\').Length - 1];
                             mltctrl.Utils.PrepareImage(kernel.CfgVar.MEDIA_STORAGE_PATH + ((int)kernel.Enums.StaticFileKind.AVATAR).ToString() + @"\" + avatar, kernel.CfgVar.AVATAR_STORAGE_PATH + avatar, kernel.CfgVar.AVATAR_MAX_WIDTH, kernel.CfgVar.AVATAR_MAX_WIDTH);
                             editor.ProjectMember.Member.AvatarFileName = "/avatars/" + avatar;
                             editor.ProjectMember.Member.CustomAvatar = true;
@@ -833,7 +833,7 @@ namespace Business
                 {
                     if (HttpContext.Current != null && HttpContext.Current.Session != null && isNew)
                     {
-                        if (!editor.Email.Value.Contains("@nomail.com") || (!string.IsNullOrEmpty(editor.AdditionalEmail.Value)))
+                        if (!editor.Email.Value.Contains("@nomail.com") || (!string.IsNullOrEmpty(editor.AdditionalEmail?.Value)))
                         {
                             if (!string.IsNullOrEmpty(editor.HashedPassword))
                             {
@@ -1213,17 +1213,12 @@ namespace Business
                     // Avatar.
                     if (profil.AvatarPath.Contains("/media/"))
                     {
-                        string avatar = profil.AvatarPath.Split('/')[profil.AvatarPath.Split('/').Length - 1];
+                        string avatar = profil.AvatarPath.Split('/', '\\')[profil.AvatarPath.Split('/', '\\').Length - 1];
                         mltctrl.Utils.PrepareImage(kernel.CfgVar.MEDIA_STORAGE_PATH + ((int)kernel.Enums.StaticFileKind.AVATAR).ToString() + @"\" + avatar, kernel.CfgVar.AVATAR_STORAGE_PATH + avatar, kernel.CfgVar.AVATAR_MAX_WIDTH, kernel.CfgVar.AVATAR_MAX_WIDTH);
                         member.Member.AvatarFileName = "/avatars/" + avatar;
                         member.Member.CustomAvatar = true;
                     }
 
-                    // Email.
-                    if (!string.IsNullOrEmpty(profil.NewEmail))
-                    {
-                        member.Member.Email = profil.NewEmail;
-                    }
                     Services.ServicesMember.Update(member.Member);
 
                     #endregion
@@ -1241,7 +1236,7 @@ namespace Business
                     // Email (with password and email verification).
                     if (!string.IsNullOrWhiteSpace(profil.NewEmail) && !string.IsNullOrWhiteSpace(profil.HashedCurrentPasswordForEmail) && !kernel.SQLUtils.EmailExists(profil.NewEmail))
                     {
-                        UpdatePasswordAndEmail(profil.NewEmail, profil.CurrentPasswordForEmail, member);
+                        UpdatePasswordAndEmail(profil.NewEmail, !string.IsNullOrWhiteSpace(profil.HashedPassword) ? profil.CurrentPasswordForEmail : profil.HashedCurrentPasswordForEmail, member);
                     }
 
                     #endregion

@@ -53,9 +53,12 @@ namespace Business.Tests
                 PhoneNumber = "0102030405",
                 Gender = new VMDropDownList("F"),
                 HashedPassword = "newhash",
+                NewEmail = TestData.Unique("new") + "@example.org",
             };
             Assert.True(BusinessProjectMember.SaveProfil(profil, null));
             var saved = BusinessMember.Get(member.MemberId);
+            // A new e-mail without the current password changes nothing.
+            Assert.Equal(member.Email, saved.Email);
             Assert.Equal("Ida", saved.FirstName);
             Assert.Equal("Lovelace", saved.LastName);
             Assert.Equal("newhash", BusinessMember.GetHashedPassword(member.MemberId));
