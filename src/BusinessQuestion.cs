@@ -51,6 +51,7 @@ namespace Business
 
                     new TraceLogManager("created", "evaluationQuestion",
                         evaluationQuestion.Id, () => evaluationQuestion?.Title, false);
+                    return evaluationQuestion;
                 }
                 else
                 {

@@ -110,8 +110,8 @@ namespace Business.Tests
             var evaluation = NewEvaluation();
 
             var scale = BusinessQuestion.Save(QuestionEditor(evaluation.Id, QuestionType.OpinionScale, null), null);
-            Assert.Null(scale);     // a new question: the editor's Question stays null
             var stored = BusinessQuestion.GetByEvaluationId(evaluation.Id).Single();
+            Assert.Equal(stored.Id, scale.Id);
             Assert.Equal(QuestionType.OpinionScale, stored.Type);
             Assert.Equal(2, stored.Order);
             Assert.True(stored.IsRequired);
