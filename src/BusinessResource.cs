@@ -385,7 +385,7 @@ namespace Business
                     var tagList = string.Empty;
                     foreach (string key in keysForm.Keys)
                     {
-                        if (key.Substring(0, 4) == "tag[")
+                        if (key.StartsWith("tag[", StringComparison.Ordinal))
                         {
                             int cutAt = -1;
                             cutAt = key.IndexOf("-a");
@@ -555,7 +555,7 @@ namespace Business
                 {
                     foreach (string key in keysForm)
                     {
-                        if (key.Substring(0, 4) == "tag[")
+                        if (key.StartsWith("tag[", StringComparison.Ordinal))
                         {
                             var cutAt = -1;
                             cutAt = key.IndexOf("-a");
@@ -1556,7 +1556,7 @@ namespace Business
                 {
                     if (!string.IsNullOrWhiteSpace(editor.Illustration?.Path) && !editor.Illustration.Path.Contains("/thumbnails/") && !editor.Illustration.Path.Contains("/spoc_media/") && !editor.Illustration.Path.Contains("/spoc/") && !editor.Illustration.Path.ToLower().Contains("http"))
                     {
-                        var localpath = editor.Illustration.Path.Split('/')[editor.Illustration.Path.Split('/').Length - 1];
+                        var localpath = editor.Illustration.Path.Split('/', '\\')[editor.Illustration.Path.Split('/', '\\').Length - 1];
                         editor.Resource.Illustration = ServicesIdea.SaveIllustration(CfgVar.MEDIA_STORAGE_PATH + "2" + "\\" + localpath, editor.Resource.IdeaId, editor.Resource.ProjectId);
                     }
                     else if (!string.IsNullOrWhiteSpace(editor.Resource.Illustration))
@@ -3337,7 +3337,7 @@ namespace Business
 
             if (allResourceForProjectMember == null)
             {
-                allResourceForProjectMember = GetAllForProjectMember(Services.Common.CurrentPMember.PMemberId);
+                allResourceForProjectMember = GetAllForProjectMember(projectMemberId.Value, projectId.Value);
             }
 
             var assginedResourceIds = excludeAssigned ? BusinessAssignedResource.GetAssignedAndNotAssignedResource(projectMemberId.Value, allResourceForProjectMember).Select(x => x.IdeaId).ToList() : new List<int>();
@@ -3533,6 +3533,14 @@ namespace Business
                                 {
                                     ideaByCompetencies.Add(idea.IdeaId);
                                 }
+                            }
+                        }
+
+                        foreach (int id in ideaByCompetencies.Where(x => !assginedResourceIds.Contains(x) && resourcesIds.Contains(x)))
+                        {
+                            if (ideasGenerated.Where(x => x.Item1 == "comp").Count() < 6 && !ideasGenerated.Exists(x => x.Item2 == id) && CheckResourceIsFreeAccess(id))
+                            {
+                                ideasGenerated.Add(new Tuple<string, int>("comp", id));
                             }
                         }
                     }
@@ -4160,7 +4168,7 @@ namespace Business
         /// <returns>Retourne les resources recommandées par les utilisateurs du portail</returns>
         public static IEnumerable<int> GetRecommendedByUsers(int projectMemberId, int? row = null)
         {
-            IEnumerable<int> ids = BusinessRecommendations.RecommendationReceivedBy(projectMemberId).Distinct().OrderByDescending(x => x.CreationDate).Select(x => int.Parse(x.ObjectId));
+            IEnumerable<int> ids = BusinessRecommendations.RecommendationReceivedBy(projectMemberId).Distinct().OrderByDescending(x => x.CreationDate).Where(x => x.ObjectType == "idea" && int.TryParse(x.ObjectId, out _)).Select(x => int.Parse(x.ObjectId));
             ids = ids.Distinct().ToList();
             if (row != null)
             {
