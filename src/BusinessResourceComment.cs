@@ -64,11 +64,11 @@ namespace Business
         {
             EntityComment comment = ServicesComment.GetSimple(commentId);
             // The pinned flag read before the toggle is negated to get the new state; the trace
-            // kind below uses the old value.
+            // kind below uses the new state.
             if (ServicesComment.PinUnpin(!comment.Pinned, commentId))
             {
                 EntityIdea resource = BusinessResource.Get(comment.IdeaId);
-                new TraceLogManager(comment.Pinned ? TraceLogKind.pinned : TraceLogKind.unpinned, TraceLogComponent.comment, commentId, new { ResourceId = comment.IdeaId, ResourceTitle = resource.Title, AuthorId = comment.AuthorId, Comment =comment.Content});              
+                new TraceLogManager(!comment.Pinned ? TraceLogKind.pinned : TraceLogKind.unpinned, TraceLogComponent.comment, commentId, new { ResourceId = comment.IdeaId, ResourceTitle = resource.Title, AuthorId = comment.AuthorId, Comment =comment.Content});              
                 // Returns the new pinned state; false also means the toggle failed.
                 return !comment.Pinned;
             }
