@@ -81,7 +81,7 @@ namespace Business
             }
 
             // dbtag stays null when no match is found and the label is blank.
-            tag.TagId = dbtag.TagId;
+            tag.TagId = dbtag?.TagId ?? 0;
             if (tag.TagId > 0)
             {
                 ServicesTag.Save(tag);
