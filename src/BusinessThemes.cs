@@ -302,9 +302,9 @@ namespace Business
                     string lngDescr = ServicesTag.GetTranslatedDescr(themeId, pair.Key);
                     if (!string.IsNullOrWhiteSpace(lngDescr))
                     {
-                        // Always true after ProjectId was set to the target, so every copied
-                        // description is prefixed with an underscore.
-                        if (theme.ProjectId == targetProjectId)
+                        // Only same-project copies (which got a label prefix) have their
+                        // description prefixed with an underscore.
+                        if (!string.IsNullOrEmpty(idPrefix))
                         {
                             lngDescr = "_" + lngDescr;
                         }
@@ -331,9 +331,9 @@ namespace Business
                 var parentTag = Get(theme.ParentCategoryId);
                 if(parentTag != null)
                 {
-                    // Matches on a target ExtId that contains the parent's ExtId, not on equality,
-                    // so "A1" also matches "A10"; the first match in tree order wins.
-                    return ServicesProject.GetCategoryTree(0,targetProjectId).FirstOrDefault(x => !string.IsNullOrEmpty(x.ExtId) && x.ExtId.Contains(parentTag.ExtId))?.TagId ?? 0;
+                    // Matches on a target ExtId equal to the parent's ExtId; the first match in
+                    // tree order wins.
+                    return ServicesProject.GetCategoryTree(0,targetProjectId).FirstOrDefault(x => !string.IsNullOrEmpty(x.ExtId) && x.ExtId == parentTag.ExtId)?.TagId ?? 0;
                 }
             }
             return 0;
@@ -520,7 +520,7 @@ namespace Business
                 new TraceLogManager(isNew ? BusinessEnums.TraceAction.created.ToString() : BusinessEnums.TraceAction.updated.ToString(), BusinessEnums.TraceModel.theme.ToString(), editor.Theme.TagId, new { title = editor.Theme.Label });
             }
 
-            return editor.Theme;
+            return editor?.Theme;
         }
 
         /// <summary>
