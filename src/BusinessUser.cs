@@ -45,7 +45,12 @@ namespace Business
                 }
             }
 
-            // The steps below run even when registration or the project link failed.
+            // The steps below run only when registration and the project link succeeded.
+            if (!result)
+            {
+                return result;
+            }
+
             Member dbmember = new Member(memberId)
             {
                 Country = "FR",
