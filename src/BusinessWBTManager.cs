@@ -22,7 +22,7 @@ namespace Business
 
             if (!resource.IsSessionLibre)
             {
-                var acceptedSessions = BusinessResource.GetLinkedEventsByStatus(resource.IdeaId, false, false, BusinessCommon.CurrentPMember.PMemberId, "ACCEPTED");
+                var acceptedSessions = BusinessResource.GetLinkedEventsByStatus(resource.IdeaId, false, false, projectMember.PMemberId, "ACCEPTED");
                 // The launch button is only returned when exactly one accepted session exists;
                 // none or several give an empty string.
                 if (acceptedSessions.Count == 1)
