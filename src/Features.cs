@@ -140,7 +140,7 @@ namespace Business
                                 // class named DescriptionAttribute is taken. Its first constructor
                                 // argument is used as the text.
                                 var fieldDescription = field.GetCustomAttributesData().Where(x => x.AttributeType.Name == "DescriptionAttribute").Select(x => x.ConstructorArguments[0].Value.ToString()).FirstOrDefault();
-                                if (feature != null && !feature.Description.Equals(fieldDescription) && !feature.Label.Equals(nestedType.Name))
+                                if (feature != null && !string.Equals(feature.Description, fieldDescription) && !feature.Label.Equals(nestedType.Name))
                                 {
                                     feature.Description = fieldDescription;
                                     feature.Label = nestedType.Name;
