@@ -103,11 +103,13 @@ namespace Business.Signature
             if (FreeSignatureDto.Label != null)
                 claims.Add(new KeyValuePair<string, string>("Label", FreeSignatureDto.Label));
 
+            var validFrom = FreeSignatureDto.ValidFrom != DateTime.MinValue ? FreeSignatureDto.ValidFrom : DateTime.Now;
+
             return Services.Signature.ServicesSignature.Save(new EntitySignature
             {
                 ProjectMemberId = FreeSignatureDto.ProjectMemberId,
-                ValidFrom = FreeSignatureDto.ValidFrom != DateTime.MinValue ? FreeSignatureDto.ValidFrom : DateTime.Now,
-                Token = TokenGenerator.GenerateToken(claims, FreeSignatureDto.ValidFrom),
+                ValidFrom = validFrom,
+                Token = TokenGenerator.GenerateToken(claims, validFrom),
                 CreatorType = SignatureCreatorType.ADMIN,
                 CreatorId = FreeSignatureDto.CreatorId,
                 SignatureType = SignatureType.FREE,
