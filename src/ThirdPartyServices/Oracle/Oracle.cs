@@ -146,7 +146,7 @@ namespace Business.ThirdPartyServices.Oracle
             if (resource.ActiveSessionResourceTraining?.ExternalId.Split('_').Length > 1)
             {
                 var learningItemId = BusinessResource.GetExtProp("HCM_COURSE_ID", resource.IdeaId);
-                var assignmentRecordId = resource.ResourceTraining.ExternalId.Split('_')[0];
+                var assignmentRecordId = resource.ActiveSessionResourceTraining.ExternalId.Split('_')[0];
 
                 if (!string.IsNullOrWhiteSpace(assignmentRecordId))
                 {
