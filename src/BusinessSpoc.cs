@@ -225,7 +225,7 @@ namespace Business
 					if (!string.IsNullOrWhiteSpace(editor.Illustration.Path) && !editor.Illustration.Path.Contains("/thumbnails/") && !editor.Illustration.Path.Contains("/spoc_media/") && !editor.Illustration.Path.Contains("/spoc/") && !editor.Illustration.Path.ToLower().Contains("http"))
 					{
 						// Keeps only the last path segment, e.g. "a/b/pic.png" gives "pic.png".
-						string file = editor.Illustration.Path.Split('/')[editor.Illustration.Path.Split('/').Length - 1];
+						string file = editor.Illustration.Path.Split('/', '\\')[editor.Illustration.Path.Split('/', '\\').Length - 1];
 						m.Illustration = ServicesSpoc.SaveIllustration(CfgVar.MEDIA_STORAGE_PATH + 2.ToString() + "\\" + file, editor.Resource.IdeaId, editor.Resource.ProjectId);
 					}
 				}
