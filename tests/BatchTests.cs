@@ -306,14 +306,13 @@ namespace Business.Tests
         public void ImageCleanerArchivesThumbnailsNoLongerReferenced()
         {
             var project = WithDomain(TestData.Project());
+            // A portal without a thumbnail folder is skipped.
+            WithDomain(TestData.Project());
             var keep = TestData.Unique("keep") + ".jpg";
             var orphan = TestData.Unique("orphan") + ".jpg";
             Idea(project.ProjectId, "illustrated", keep);
-            foreach (var portal in ServicesProject.GetAll().Where(x => x.Domain != null))
-            {
-                Directory.CreateDirectory(CfgVar.THUMBNAIL_STORAGE_PATH + "tipi_" + portal.ProjectId);
-            }
             var thumbnails = CfgVar.THUMBNAIL_STORAGE_PATH + "tipi_" + project.ProjectId + "/";
+            Directory.CreateDirectory(thumbnails);
             foreach (var name in new[] { keep, "PR_" + keep, orphan })
             {
                 File.WriteAllText(thumbnails + name, name);
@@ -350,6 +349,14 @@ namespace Business.Tests
                 Assert.Contains("GET /BackOffice/Articles/_Index", site.Requests);
                 Assert.Equal("GET /login", site.Requests.Last());
                 Assert.NotNull(ServicesMember.GetByEmail("warmup@nomail.com"));
+
+                // A portal whose sign-in answers an error is logged and its key dropped.
+                using (new ServedPortals(site))
+                {
+                    var down = WithDomain(TestData.Project(), site.Url + "/down");
+                    Run("TaskWarmUp", TaskWarmUp.Execute);
+                    Assert.Equal(0, Db.Scalar<int>("select count(*) from APIAuth where project_id = @ProjectId and valid = 1", new { down.ProjectId }));
+                }
             }
         }
 
@@ -441,8 +448,10 @@ namespace Business.Tests
             var portal = Portal();
             var parent = TestData.Unique("ORG");
             var child = TestData.Unique("ORG");
+            var grandchild = TestData.Unique("ORG");
             var stale = Db.Scalar<int>("insert into Organisation (project_id, label, ext_id) values (@ProjectId, 'stale', @ext) returning org_id", new { portal.ProjectId, ext = TestData.Unique("OLD") });
-            var repository = Csv("Organizations.csv", "ExternalId;ParentExternalId;Culture;Label;Description;Address",
+            // The grandchild comes before its parent in the file.
+            var repository = Csv("Organizations.csv", "ExternalId;ParentExternalId;Culture;Label;Description;Address", grandchild + ";" + child + ";;Grandchild;;",
                 parent + ";;;Parent;Parent unit;1 main street", child + ";" + parent + ";;Child;Child unit;", ";;;;;");
 
             AssertSucceeded(Run("TaskImportOrganizations", command => log => TaskImportOrganizations.Execute(log, Value(command, "path")), "/path:" + repository));
@@ -451,6 +460,7 @@ namespace Business.Tests
             var childOrg = BusinessOrganization.GetByExtId(child, portal.ProjectId, "");
             Assert.Equal("Parent", parentOrg.Label);
             Assert.Equal(parentOrg.OrganizationId, childOrg.ParentOrganisationId);
+            Assert.Equal(childOrg.OrganizationId, BusinessOrganization.GetByExtId(grandchild, portal.ProjectId, "").ParentOrganisationId);
             Assert.Equal(1, Db.Scalar<int>("select disabled from Organisation where org_id = @stale", new { stale }));
             Assert.False(File.Exists(repository + "/Organizations.csv"));
         }
@@ -534,6 +544,9 @@ namespace Business.Tests
             {
                 lucca.Departments.Add(new LuccaStandIn.Department { Id = id + 1, Name = "Sales", Hierarchy = (id + 1).ToString(), ParentId = id, Level = 2 });
                 lucca.Departments.Add(new LuccaStandIn.Department { Id = id, Name = "Head office", Hierarchy = id.ToString(), Level = 1 });
+                // Lucca's hierarchy is the path of ids from the top department.
+                lucca.Departments.Add(new LuccaStandIn.Department { Id = id + 2, Name = "Support", Hierarchy = "/" + id + "/" + (id + 2) + "/", ParentId = id, Level = 2 });
+                lucca.Departments.Add(new LuccaStandIn.Department { Id = id + 3, Name = "Desk", Hierarchy = "/" + id + "/" + (id + 2) + "/" + (id + 3) + "/", ParentId = id + 2, Level = 3 });
 
                 AssertSucceeded(Run("TaskLuccaOrganization", TaskLuccaOrganization.Execute));
             }
@@ -542,6 +555,8 @@ namespace Business.Tests
             var sales = BusinessOrganization.GetByExtId("LUCCA_" + (id + 1), portal.ProjectId, "");
             Assert.Equal("Head office", head.Label);
             Assert.Equal(head.OrganizationId, sales.ParentOrganisationId);
+            var support = BusinessOrganization.GetByExtId("LUCCA_" + (id + 2), portal.ProjectId, "");
+            Assert.Equal(support.OrganizationId, BusinessOrganization.GetByExtId("LUCCA_" + (id + 3), portal.ProjectId, "").ParentOrganisationId);
             Assert.Equal(id.ToString(), BusinessOrganization.GetExtProp("SYS_LuccaOrganization_Hierarchy", head.OrganizationId));
         }
 
