@@ -633,7 +633,6 @@ namespace Business
 
         private static void SetPermissionUnitary(int projectMemberId, string objectPermission, string actionPermission, bool allowed)
         {
-            CacheManager<int>.Remove($"CachedPermission_{objectPermission}_{actionPermission}_{projectMemberId}_{BusinessCommon.CurrentProjectId}");
             bool granted = ServicesPMember.GetPermission(objectPermission, actionPermission, projectMemberId, false, BusinessCommon.CurrentProjectId) == 1;
             if (granted != allowed)
             {

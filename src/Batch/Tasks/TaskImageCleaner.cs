@@ -69,12 +69,13 @@ namespace Business.Batch.Tasks
 
                 // THUMBNAIL_STORAGE_PATH must end with a separator, e.g. "C:\thumbs\" gives
                 // "C:\thumbs\tipi_3".
-                if (!Directory.Exists(string.Format("{0}tipi_{1}", CfgVar.THUMBNAIL_STORAGE_PATH, portalId)))
+                var thumbnailsPath = string.Format("{0}tipi_{1}", CfgVar.THUMBNAIL_STORAGE_PATH, portalId);
+                if (!Directory.Exists(thumbnailsPath))
                 {
                     log.Append(string.Format("tipi_{0} thumbnails path doesn't exist", portalId), LogLevel.Information);
                     continue;
                 }
-                var files = Directory.GetFiles(string.Format("{0}tipi_{1}", CfgVar.THUMBNAIL_STORAGE_PATH, portalId), "*");
+                var files = Directory.GetFiles(thumbnailsPath, "*");
 
                 log.Append(string.Format("{0} thumbnails found in tipi_{1}", files.Count(), portalId), LogLevel.Information);
 
