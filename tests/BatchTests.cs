@@ -212,8 +212,12 @@ namespace Business.Tests
             var member = TestData.SignedIn();
             var project = WithDomain(BusinessProject.Get(member.ProjectId));
             var ideaId = Db.Scalar<int>("insert into Idea (project_id, title, published) values (@ProjectId, 'open resource', 1) returning idea_id", new { project.ProjectId });
+            var folder = MailFolder();
+            var mails = Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
 
             AssertSucceeded(Run("TaskSiteMapGenerate", command => log => TaskSiteMapGenerate.Execute(log, Value(command, "domain")), "/domain:" + project.Domain));
+            // A successful run mails its log too, unless the task disabled the mail.
+            Assert.Contains(Directory.GetFiles(folder).Except(mails), x => File.ReadAllText(x).Contains("Success - Batch - TaskSiteMapGenerate"));
 
             var sitemap = File.ReadAllText(CfgVar.FILER_PATH + "sitemap/sitemap_" + project.Domain + ".xml");
             Assert.Contains("https://" + project.Domain + "/presentation/resource/index?id=" + ideaId, sitemap);

@@ -216,7 +216,7 @@ namespace Business.Batch
                 logBuilder.Append("log file cannot be created file already exist");
             }
 
-            // Send the Error mail with log
+            // Send the mail with log: always on error, on success unless disabled
             if (SendMail || !Success)
             {
                 var subject = "Success";
@@ -224,14 +224,14 @@ namespace Business.Batch
                 if (!Success)
                 {
                     subject = "Error !!!";
-                    BusinessEmail.SendBodyEmailAsync(new EntityEmailAsynchrone()
-                    {
-                        To = CfgVar.MAIL_LOG_TO,
-                        Subject = subject + " - " + PublicFileName,
-                        Body = logBuilder.ToString().Replace("\n", "<br/>"),
-                        Parameters = String.Empty
-                    });
                 }
+                BusinessEmail.SendBodyEmailAsync(new EntityEmailAsynchrone()
+                {
+                    To = CfgVar.MAIL_LOG_TO,
+                    Subject = subject + " - " + PublicFileName,
+                    Body = logBuilder.ToString().Replace("\n", "<br/>"),
+                    Parameters = String.Empty
+                });
             }
         }
 
