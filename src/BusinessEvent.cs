@@ -2533,9 +2533,8 @@ namespace Business
 
                 UpdateRegistration(entityEventRegistration);
 
+                SendEmailRequestCancellation(requestCancellationEditor, entityEventRegistration.RequestCancellationStatus);
             }
-            // This runs even with no registration found, and then throws on the null registration.
-            SendEmailRequestCancellation(requestCancellationEditor, entityEventRegistration.RequestCancellationStatus);
             return true;
         }
 

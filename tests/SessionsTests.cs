@@ -228,11 +228,12 @@ namespace Business.Tests
             Assert.Equal("ACCEPTED", registration.RequestCancellationStatus);
             Assert.Equal("ok", registration.ValidateCancellationComment);
             Assert.Equal("cannot come", registration.RequestCancellationComment);
-            // No registration: the code goes on to the mail with a null registration.
-            Assert.Throws<NullReferenceException>(() => BusinessEvent.RequestCancellation(new EditorForRequestCancellation
+            // No registration: nothing to update and no mail.
+            BusinessEvent.RequestCancellation(new EditorForRequestCancellation
             {
                 SessionId = session.EventId, ProjectMemberId = member.PMemberId, StatusRequest = "PENDINGCANCELREQ"
-            }));
+            });
+            Assert.Null(BusinessEvent.GetEventRegistrationByEvent(member.PMemberId, session.EventId));
         }
     }
 
