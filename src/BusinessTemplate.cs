@@ -52,8 +52,6 @@ namespace Business
                 }
                 editor.Template.Name = editor.Label?.Value?.Trim();
 
-                // This check is undone by the assignment below, which reads Enabled.Value without
-                // a null check.
                 if (editor.Enabled != null)
                 {
                     editor.Template.Enabled = editor.Enabled.Value == true ? 1 : 0;
@@ -66,15 +64,12 @@ namespace Business
                 editor.Template.Kind = kind;
                 editor.Template.Thumbnail = editor.Thumbnail.Value;
                 editor.Template.ExtId = editor.ExternalId.Value;
-                editor.Template.Enabled = (editor.Enabled.Value == true ? 1 : 0);
                 Update(editor.Template);
-                // Both translation callbacks write to the title, so a submitted description
-                // translation ends up as a title translation.
                 BusinessTranslations.Save(request, 
                    (lng,value) => 
                       BusinessTemplate.AddTitleTranslation(lng, value, editor.Template.Id), 
                     (lng, value) => 
-                      BusinessTemplate.AddTitleTranslation(lng, value, editor.Template.Id)
+                      ServicesTemplate.AddDescriptionTranslation(lng, value, editor.Template.Id)
                     );
                 if(isCreation) 
                    new TraceLogManager(TypeLogTrace.created.ToString(),TypeLogObject.studiotemplate.ToString(),

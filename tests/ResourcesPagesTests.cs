@@ -76,6 +76,14 @@ namespace Business.Tests
             Assert.Equal(template.Id, BusinessTemplate.GetByExtId(ext).Id);
             Assert.True(BusinessTemplate.AddTitleTranslation("en-US", "Two columns", template.Id));
             Assert.Equal("Two columns", BusinessTemplate.GetTranslatedTitle(template.Id, "en-US"));
+            // Saved again without the enabled box: it stays enabled; a posted description leaves the title translation alone.
+            BusinessTemplate.Save(new EditorForTemplate
+            {
+                Template = template, Label = new VMTextBox("Deux colonnes"), View = new VMTextArea("two-columns"), Kind = new VMDropDownList("3"),
+                Thumbnail = new VMTextBox("t.png"), ExternalId = new VMTextBox(ext)
+            }, Form("translations.item.en-US.title", "Two cols", "translations.item.en-US.content", "Side by side"));
+            Assert.Equal(1, BusinessTemplate.TemplateGet(template.Id).Enabled);
+            Assert.Equal("Two cols", BusinessTemplate.GetTranslatedTitle(template.Id, "en-US"));
             Assert.True(BusinessTemplate.Delete(template.Id));
             Assert.Null(BusinessTemplate.TemplateGet(template.Id));
 

@@ -43,6 +43,8 @@ namespace Services
 
         public static bool AddTitleTranslation(string lng, string translation, int templateId) => LngStore.Set("Template", "title", lng, translation, templateId) > 0;
 
+        public static bool AddDescriptionTranslation(string lng, string translation, int templateId) => LngStore.Set("Template", "descr", lng, translation, templateId) > 0;
+
         public static string GetTranslatedTitle(string lng, int templateId) => LngStore.Get("Template", "title", lng, templateId);
     }
 }
