@@ -63,8 +63,8 @@ namespace Business
             BusinessExtPropDef.SetExtProp(Enums.ExtPropDefKind.Idea, "SYS_Module_Title", editor.Title?.Value?.ToString(), editor.Resource.IdeaId);
             BusinessExtPropDef.SetExtProp(Enums.ExtPropDefKind.Idea, "SYS_Module_Description", editor.Content?.Value?.ToString(), editor.Resource.IdeaId);
            
-            // A failure in any section is logged and swallowed; the sections saved before it keep
-            // their new links and the module is still flagged SYS_IsModule.
+            // A failure in any section is logged and thrown to the caller; the sections saved
+            // before it keep their new links.
             try
             {
                 if (editor.Sections != null)
@@ -128,7 +128,7 @@ namespace Business
                             {
                                 int lloop = 1;
                                 // Link order follows the comma list, starting at 1; a non-numeric
-                                // entry throws and ends the whole section loop.
+                                // entry throws and ends the whole save.
                                 foreach (int linkedIdeaId in (section.LinkedResourcesJoin.Split(',').Select(int.Parse)).ToList())
                                 {
                                     Services.ServicesIdeaLinkedIdea.Save(new EntityLinkedIdea(editor.Resource.IdeaId, linkedIdeaId, lloop, BusinessCommon.CurrentProjectId, sectionModel.IdeaId, section.Position));
@@ -153,6 +153,7 @@ namespace Business
             catch (Exception e)
             {
                 BusinessElmah.Log(e);
+                throw;
             }
 
             Services.ServicesIdea.SetExtProp("SYS_IsModule", "true", editor.Resource.IdeaId);

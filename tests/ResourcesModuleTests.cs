@@ -57,6 +57,13 @@ namespace Business.Tests
                 Sections = new List<EditorForModuleSection> { new EditorForModuleSection { Section = BusinessResource.Get(first, false), Position = 1, Title = new VMTextBox("Jour 1"), LinkedResourcesJoin = a.IdeaId.ToString() } }
             });
             Assert.Equal(new[] { first }, BusinessModule.GetSections(moduleId));
+
+            // A section that fails (a linked id that is no number) fails the save instead of reporting success.
+            Assert.Throws<System.FormatException>(() => BusinessModule.Save(new EditorForModule
+            {
+                Resource = BusinessResource.Get(moduleId, false), Title = new VMTextBox("Onboarding"),
+                Sections = new List<EditorForModuleSection> { new EditorForModuleSection { Section = BusinessResource.Get(first, false), Position = 1, Title = new VMTextBox("Jour 1"), LinkedResourcesJoin = "x" } }
+            }));
         }
     }
 }
