@@ -1421,14 +1421,14 @@ returns table (label varchar, type int) language sql stable as $$
     select t.label, t.type from IdeaTag x join Tag t on t.tag_id = x.tag_id where x.idea_id = ideaid and t.type >= 2 order by t.tag_id limit 1
 $$;
 
--- Views by the filtered members of the project's resources since the start of the unit (day, week, month, year).
+-- Views by the filtered members of the project's resources since the start of the unit (day, week, month, year; all: every view).
 create or replace function dbo.panorama_views(projectid int, unit text, language text, uselanguagefilternullallowed boolean, role text,
     roleprojectmemberid int, organizationids text, listids text)
 returns table (idea_id int, pm_id int, cdate timestamp) language sql stable as $$
     select v.idea_id, v.pm_id, v.cdate from IdeaView v
     where v.idea_id in (select i.idea_id from dbo.panorama_ideas(projectid, language, uselanguagefilternullallowed, 0, null, null) i)
       and v.pm_id in (select p.pm_id from dbo.panorama_members(projectid, role, roleprojectmemberid, organizationids, listids) p)
-      and (unit is null or v.cdate >= date_trunc(unit, now()))
+      and (unit is null or unit = 'all' or v.cdate >= date_trunc(unit, now()))
 $$;
 
 create or replace function dbo.PanoramaTopThreeResources(projectid int, unit text default 'day', projectmemberid int default 0,

@@ -22,7 +22,7 @@ namespace Business
                 CountTodayConn = GetNumberConnexionsToday(organizationIds, listIds),
                 CountAvailableResource = GetNumberAvailableResources(organizationIds, listIds),
                 Top3TodayResources = GetTopThreeResources("day", organizationIds, listIds),
-                Top3Resources = GetTopThreeResources("day", organizationIds, listIds),
+                Top3Resources = GetTopThreeResources("all", organizationIds, listIds),
                 CountConnectedUsers = GetCountConnectedUsers(organizationIds, listIds),
             };
 

@@ -79,6 +79,12 @@ namespace Business.Tests
             Assert.Equal(new[] { theme.TagId, unseen.TagId }, themes.Keys.Select(t => t.TagId));
             Assert.Equal(new[] { theme.TagId }, BusinessStatistics.GetTopThemesForSearch(member.ProjectId, member.PMemberId, 1, true).Keys.Select(t => t.TagId));
             Assert.Equal(new[] { theme.TagId }, BusinessStatistics.GetTopThemesForSearch(member.ProjectId, member.PMemberId, 5, false).Keys.Select(t => t.TagId));
+
+            // A view of last year counts on the overall podium, not on today's.
+            Db.Execute("update IdeaView set cdate = now() - interval '400 days' where pm_id = @PMemberId", other);
+            vm = BusinessStatistics.LoadViewModel(null, null);
+            Assert.Equal(1, vm.Top3TodayResources.Single().CountLaunched);
+            Assert.Equal(2, vm.Top3Resources.Single().CountLaunched);
         }
 
         [Fact]
