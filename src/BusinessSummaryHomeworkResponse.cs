@@ -54,7 +54,7 @@ namespace Business
                     {
                         foreach (var item in Attachements)
                         {
-                            AddAttachment(item, dbhomeworkResponse.Id, 1, VMSummaryHomeworkResponse.ProjectMemberId);
+                            AddAttachment(item, dbhomeworkResponse.Id, BusinessCommon.CurrentProjectId, VMSummaryHomeworkResponse.ProjectMemberId);
                         }
                     }
 
@@ -88,7 +88,7 @@ namespace Business
                     {
                         foreach (var item in Attachements)
                         {
-                            AddAttachment(item, SummaryHomeworkResponse.Id, 1, SummaryHomeworkResponse.ProjectMemberId);
+                            AddAttachment(item, SummaryHomeworkResponse.Id, BusinessCommon.CurrentProjectId, SummaryHomeworkResponse.ProjectMemberId);
                         }
                     }
 

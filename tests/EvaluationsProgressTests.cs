@@ -59,6 +59,7 @@ namespace Business.Tests
             var document = new Document(documentId);
             Assert.Equal(fileName, document.OriginalFileName);
             Assert.Equal(9, document.FileSize);
+            Assert.Equal(member.ProjectId, document.ProjectId);
             Assert.Equal("my answer", File.ReadAllText(document.StorageLocation + document.StorageFileName));
 
             // A name that leaves the temporary folder is not stored; an unknown response is not updated.
