@@ -253,7 +253,7 @@ namespace Business
 
                     // With a "L" selection and no access to all destinations, only lists the
                     // member owns are removed, so lists that others set stay in place.
-                    if (editor.Destinations.SelectedDestination == "L" && !FeaturesManager.Admin.HasAccessToAllDestinationInEventAdmin)
+                    if (editor.Destinations?.SelectedDestination == "L" && !FeaturesManager.Admin.HasAccessToAllDestinationInEventAdmin)
                     {
                         foreach (var l in editor.Article.Destinations.Where(x => myList.Any(y => y.ListId == x.ListId)))
                         {

@@ -144,6 +144,14 @@ namespace Business.Tests
             // Nothing happens for an article without id.
             BusinessArticle.AddAttachment(new BusinessFineUpload { Filename = name, InputStream = new MemoryStream() }, 0, member.ProjectId);
 
+            // Saved again by an editor that posts no destination section: the save goes through and drops the destinations.
+            var edit = NewArticle("no destination");
+            edit.Article = new EntityArticle { ArticleId = article.ArticleId };
+            edit.Destinations = null;
+            SaveArticle(edit);
+            Assert.Equal("no destination", BusinessArticle.Get(article.ArticleId).Title);
+            Assert.Empty(BusinessArticle.Get(article.ArticleId).Destinations);
+
             Assert.Empty(BusinessArticle.GetHighlightedArticlesByThemeId(0));
         }
 
