@@ -83,8 +83,8 @@ namespace Business
                 ServicesPMember.ApplyRole("USR", pMember.PMemberId, project.ProjectId);
             }
 
-            // The member is hidden in the project in every case, whatever isHidden holds.
-            BusinessCommon.ExecuteNonQuery($"update projectmember set isHidden = 1 where pm_id = {pMember.PMemberId}");
+            // The member is hidden in the project when isHidden is set.
+            BusinessCommon.ExecuteNonQuery($"update projectmember set isHidden = {(isHidden ? 1 : 0)} where pm_id = {pMember.PMemberId}");
 
             Member.UpdatePassword(password, mail);
 

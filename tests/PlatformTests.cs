@@ -187,7 +187,7 @@ namespace Business.Tests
         }
 
         [Fact]
-        public void UserIsCreatedHiddenThroughTheApiConsumer()
+        public void UserIsCreatedThroughTheApiConsumerAndHiddenOnlyWhenAsked()
         {
             var project = TestData.Project();
             string email = TestData.Unique("user") + "@example.org";
@@ -195,7 +195,7 @@ namespace Business.Tests
             var member = BusinessMember.GetByEmail(email);
             Assert.Equal("Grace", member.FirstName);
             var pMember = BusinessProjectMember.Get(project.ProjectId, member.MemberId);
-            Assert.True(pMember.IsHidden);
+            Assert.False(pMember.IsHidden);
             Assert.Equal("en-US", new kernel.Member(member.MemberId).Culture);
         }
 
