@@ -24,7 +24,8 @@ namespace Business
     {
         /// <summary>
         /// Returns an empty string on success, otherwise a translated or exception message for the
-        /// user. When id is given, the existing package folder is wiped and refilled.
+        /// user. When id is given, the existing package folder is refilled; its previous content
+        /// comes back when the new one fails.
         /// </summary>
         public static string Import(string zipPath, int? id, bool generateResource, string fileName)
         {
@@ -93,13 +94,14 @@ namespace Business
                     // working.
                     var pathDirectory = iframePackage == null ? Guid.NewGuid().ToString() : iframePackage.PathDirectory;
                     var appPath = CfgVar.IFRAME_PACKAGE_PATH_WEB_CONF + pathDirectory + "\\";
+                    var previousPath = CfgVar.IFRAME_PACKAGE_PATH_WEB_CONF + Guid.NewGuid() + "\\";
                     try
                     {
-                        // Deleting first keeps no stale files from the previous upload of the same
-                        // package.
+                        // The previous upload of the same package is set aside, so no stale files
+                        // stay and it can be put back when the new one fails.
                         if (Directory.Exists(appPath))
                         {
-                            Directory.Delete(appPath, true);
+                            Directory.Move(appPath, previousPath);
                         }
                         if (!Directory.Exists(appPath))
                         {
@@ -112,6 +114,12 @@ namespace Business
                     {
                         success = false;
                         BusinessElmah.Log(e, "");
+                        if (Directory.Exists(previousPath))
+                        {
+                            if (Directory.Exists(appPath))
+                                Directory.Delete(appPath, true);
+                            Directory.Move(previousPath, appPath);
+                        }
                         var innerException = e.InnerException == null ? string.Empty : e.InnerException.ToString().Replace("'", " ");
                         // Single quotes are replaced, presumably because the message ends up
                         // inside quoted script text.
@@ -132,10 +140,14 @@ namespace Business
                     if (threatFound)
                     {
                         // The whole extracted folder is removed, leaving no partial package
-                        // behind; for a re-import the old content is already gone too.
+                        // behind; for a re-import the old content is put back.
                         Directory.Delete(appPath, true);
+                        if (Directory.Exists(previousPath))
+                            Directory.Move(previousPath, appPath);
                         return BusinessResourceManager.GetStaticTranslation("tThreatHasBeendFoundInScorm") + " : " + string.Join(",", invalidFileNamesScorm);
                     }
+                    if (Directory.Exists(previousPath))
+                        Directory.Delete(previousPath, true);
 
                     // Records, media and resource are created only for a new package; a re-import
                     // just replaces the files.

@@ -50,6 +50,13 @@ namespace Business.Tests
             // A new import of the same package replaces its files in the same folder.
             Assert.Equal(string.Empty, BusinessIframePackage.Import(Zip("index.html"), package.Id, true, "Visite"));
             Assert.False(File.Exists(folder + "css/site.css"));
+            // A new import that the antivirus refuses leaves the package's files as they were.
+            string infected = Path.Combine(Path.GetTempPath(), TestData.Unique("pkg") + ".zip");
+            using (var zip = ZipFile.Open(infected, ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(zip.CreateEntry("index.html").Open()))
+                writer.Write("X5O!P%@AP[4\\PZX54(P^)7CC)7}$EICAR-STANDARD-ANTIVIRUS-TEST-FILE!$H+H*");
+            Assert.NotEqual(string.Empty, BusinessIframePackage.Import(infected, package.Id, true, "Visite"));
+            Assert.Equal("<html>index.html</html>", File.ReadAllText(folder + "index.html"));
 
             var renamed = BusinessIframePackage.Save(new EditorForIframePackage { IframePackage = package, Label = new VMTextBox(" Visite 2 "), Code = new VMTextBox("V2") });
             Assert.Equal(("Visite 2", "V2"), (BusinessIframePackage.Get(package.Id.Value).Name, BusinessIframePackage.Get(package.Id.Value).Code));
