@@ -779,7 +779,7 @@ namespace Business
                     if(editor.Session.Destinations != null && editor.Session.Destinations.Any())
                     {
                         var myList = ServicesPMember.GetLists(projectMember.PMemberId);
-                        if (editor.Destinations.SelectedDestination == "L")
+                        if (editor.Destinations?.SelectedDestination == "L")
                         {
                             // Outside a web request, or without the all-destinations admin right,
                             // only lists the editing member owns are detached. Other members'

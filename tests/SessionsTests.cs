@@ -109,6 +109,17 @@ namespace Business.Tests
             BusinessEvent.AddDestination(list.ListId, session.EventId);
             Assert.Equal(new[] { list.ListId }, BusinessEvent.Get(session.EventId).Destinations.Select(x => x.ListId));
             Assert.Null(BusinessEvent.GetLinkedIdea(0));
+
+            // Saved again by an editor that posts no destination section: the save goes through and drops the list.
+            var from = DateTime.Today.AddDays(3).AddHours(9);
+            BusinessEvent.Save(new EditorForSession
+            {
+                Session = BusinessEvent.Get(session.EventId), ResourceId = other.IdeaId, Title = new VMTextBox("Session title"), CanSaveParameters = true,
+                LimitedCapacity = new VMCheckbox(false), Capacity = new VMTextBox(""), Type = new VMDropDownList("OPEN"), Location = new VMTextBox("Room 4"),
+                FreeAddress = new VMCheckbox(true), ExternalId = new VMTextBox(TestData.Unique("ext")),
+                DateFromTo = new VMDateFromTo { StartDate = from.ToString("dd/MM/yyyy HH:mm"), EndDate = from.AddHours(8).ToString("dd/MM/yyyy HH:mm") },
+            }, null, null, ExtPropDefKind.EVENT, member);
+            Assert.Empty(BusinessEvent.Get(session.EventId).Destinations);
         }
 
         [Fact]
